@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using GarroTix.Core;
+using GarroTix.NetworkedCombatSystem.Model;
+
+namespace GarroTix.NetworkedCombatSystem.GameActions
+{
+    /// <summary>
+    /// Debug command. The string picks a handler, and its parameters follow, separated by '_'.
+    /// </summary>
+    public class CheatAction : BaseAction, IAction
+    {
+		protected string cheat = "";
+		public CheatAction() 
+		{            
+        }
+
+        /// <summary>
+        /// Issued on behalf of whoever's turn it is at construction.
+        /// </summary>
+        public CheatAction(string cheat) 
+			: base(Combat.TurnController.GetCurrentPlayer().Id)
+        {
+            this.cheat = cheat;
+        }
+		
+        /// <summary>
+        /// Prefix tests run top-down, so "moveObject" has to be tested before "move", which also
+        /// matches it. Unknown commands yield ActionIllegalEvent. "skipEvent" and "interrupt…" only
+        /// acknowledge.
+        /// </summary>
+        public override List<IResultEvent> Execute()
+        {
+            GameModel model = Combat.Model;
+            List<IResultEvent> resultEvents = new List<IResultEvent>();
+
+            if( cheat == "win")
+			{
+                Win(model, resultEvents);
+			}
+			else if( cheat == "lose")
+			{
+                Lose(model, resultEvents);
+			}
+			else if( cheat == "megacont")
+			{
+                AddMegacontainer(model, resultEvents);
+			}
+			else if( cheat == "skipEvent")
+			{
+                resultEvents.Add(new ActionOKEvent());
+			}
+			else if( cheat.StartsWith("interrupt"))
+			{
+                resultEvents.Add(new ActionOKEvent());
+			}
+			else if( cheat.StartsWith("spawn"))
+			{
+                SpawnUnit(model, cheat, resultEvents);
+			}
+			else if( cheat.StartsWith("removeItem"))
+			{
+                RemoveItem(model, cheat, resultEvents);
+			}
+			else if( cheat.StartsWith("hitUnit"))
+			{
+                HitUnit(model, cheat, resultEvents);
+			}
+			else if( cheat.StartsWith("addItem"))
+			{
+                AddItem(model, cheat, resultEvents);
+			}
+			else if( cheat.StartsWith("resetAmmo"))
+			{
+                ResetAmmo(model, cheat, resultEvents);
+			}
+			else if( cheat.StartsWith("moveObject"))
+			{
+                MoveObject(model, cheat, resultEvents);
+			}
+            else if (cheat.StartsWith("openDoor"))
+            {
+                OpenDoor(model, cheat, resultEvents);
+            }
+            else if (cheat.StartsWith("move"))
+            {
+                Move(model, cheat, resultEvents);
+            }
+			else
+			{
+				resultEvents.Add( new ActionIllegalEvent());
+			}
+
+			return resultEvents;
+
+        }
+
+		private void Win(GameModel model, List<IResultEvent> resultEvents)
+		{
+			model.CheatWin = true;
+			resultEvents.Add( new ActionOKEvent());
+		}
+
+		private void Lose(GameModel model, List<IResultEvent> resultEvents)
+		{
+		}
+
+ 		private void AddMegacontainer(GameModel model, List<IResultEvent> resultEvents)
+		{
+		}
+
+        private void OpenDoor(GameModel model, string message, List<IResultEvent> resultEvents)
+        {
+        }
+
+        /// <summary>
+        /// Format is "move_&lt;unit&gt;_&lt;tileId&gt;_&lt;force&gt;", e.g.
+        /// "move_&lt;unit&gt;_42_false". Fewer than four parts throws.
+        /// </summary>
+        private void Move(GameModel model, string message, List<IResultEvent> resultEvents)
+        {
+            string[] parts = message.Split('_');
+            GameUnit unit = model.FindUnit(parts[1]);
+            if (unit == null)
+            {
+                Logging.Log(LogLevel.ERROR, "Trying to move unknown unit: " + parts[1]);
+                resultEvents.Add(new ActionIllegalEvent());
+                return;
+            }
+            GameTileModel tile = model.GetTile(Convert.ToInt32(parts[2]));
+            bool forceMove = Convert.ToBoolean(parts[3]);
+            if (unit.SafeTileId == tile.Id) // unit is already there
+            {
+                resultEvents.Add(new ActionOKEvent());
+                return;
+            }
+            // A forced move places the unit directly, skipping MoveAction; it only needs the
+            // target to be free.
+            if (forceMove)
+            {
+                if (!tile.IsFree())
+                {
+                    Logging.Log(LogLevel.ERROR, "Tile is busy: " + tile.Dump());
+                    resultEvents.Add(new ActionIllegalEvent());
+                    return;
+                }
+                else
+                {
+                    if (unit.SafeTileId == -1) Logging.Log(LogLevel.ERROR, "Unit has tileId==-1 ! " + unit.Dump());
+                    else unit.SafeTile.RemoveUnit(unit);
+                    tile.PoseUnit(unit);
+                    resultEvents.Add(new ActionOKEvent());
+                }
+            }
+            else
+            {
+                // On failure, each free tile within range 1 that has a shot at the target is
+                // tried, and the first success is kept. If none works, the events hold the last
+                // failure.
+                MoveAction action = new MoveAction(unit, tile);
+                action.StoryMode = true;
+                action.ExecuteNested(resultEvents);
+                if (ActionHelper.Instance.HasIllegalEvent(resultEvents))
+                {
+                    Logging.Log(LogLevel.ERROR, "Movement is not possible: " + tile.Dump() + ". Trying nearby tiles");
+                    System.Collections.ArrayList nearby = model.GetTilesInRange(tile, 1);
+                    foreach (GameTileModel t in nearby)
+                    {
+                        if (t.IsFree() && WeaponHelper.IsShotPossible(t, tile))
+                        {
+                            action = new MoveAction(unit, t);
+                            action.StoryMode = true;
+                            // Drops the previous attempt's events, so only the final attempt's
+                            // outcome is returned.
+                            resultEvents.Clear();
+                            action.ExecuteNested(resultEvents);
+                            if (!ActionHelper.Instance.HasIllegalEvent(resultEvents))
+                            {
+                                Logging.Log(LogLevel.ERROR, "Moving to a nearby tile: " + t.Dump());
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+		private void AddItem(GameModel model, string message, List<IResultEvent> resultEvents)
+		{
+		}
+
+		private void RemoveItem(GameModel model, string message, List<IResultEvent> resultEvents)
+		{
+		}
+
+		private void HitUnit(GameModel model, string message, List<IResultEvent> resultEvents)
+		{
+		}
+		
+		private void ResetAmmo(GameModel model, string message, List<IResultEvent> resultEvents)
+		{
+
+		}		
+		
+		/// <summary>
+		/// Format is "moveObject_&lt;fromTile&gt;_&lt;toTile&gt;". A missing object is logged but
+		/// still reported as OK.
+		/// </summary>
+		private void MoveObject(GameModel model, string message, List<IResultEvent> resultEvents)
+		{
+			string[] parts = message.Split('_');
+			int oldTile = Convert.ToInt32(parts[1]);
+			int newTile = Convert.ToInt32(parts[2]);
+			LevelObject obj = model.GetLevelObject<LevelObject>(oldTile);
+            if (obj == null)
+            {
+                Logging.Log(LogLevel.WARN, "Cannot find object on tile: " + oldTile);
+                resultEvents.Add(new ActionOKEvent());
+                return;
+            }
+            obj.Move(model.GetTile(newTile));
+			resultEvents.Add(new ObjectMovedEvent(oldTile, newTile));
+		}
+
+		private void SpawnUnit(GameModel model, string message, List<IResultEvent> resultEvents)
+		{
+			SpawnUnit(model, message, UnitControllerType.AI, resultEvents); 
+		}
+
+ 		private void SpawnUnit(GameModel model, string message, UnitControllerType control, List<IResultEvent> resultEvents)
+		{
+		}
+
+    }
+}

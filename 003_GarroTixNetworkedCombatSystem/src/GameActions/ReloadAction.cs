@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+
+namespace GarroTix.NetworkedCombatSystem.GameActions
+{
+    public class ReloadAction : BaseAction, IAction
+    {
+        ////////////////////////////////////////////////////////////////
+        // ATTRIBUTES //////////////////////////////////////////////////
+        //
+
+        protected int unitId = -1;
+
+        //
+        ////////////////////////////////////////////////////////////////
+
+        ////////////////////////////////////////////////////////////////
+        //  CONSTRUCTORS ///////////////////////////////////////////////
+        //
+
+        public ReloadAction() { }
+
+        /// <summary>
+        /// OwnerId is passed to the base action, so the action acts for the unit's owner.
+        /// </summary>
+        public ReloadAction(GameUnit unit) : base(unit.OwnerId)
+        {
+            unitId = unit.Id;
+        }
+
+        //
+        ////////////////////////////////////////////////////////////////
+
+        ////////////////////////////////////////////////////////////////
+        // PROPERTIES //////////////////////////////////////////////////
+        //
+
+        public static int GetCost(GameUnit unit) { return 1; }
+        public GameUnit Unit { get { return model.GetUnit(unitId); } }
+        //
+        ////////////////////////////////////////////////////////////////
+
+        public override List<IResultEvent> Execute()
+        {
+            GameUnit unit = Unit;
+            List<IResultEvent> results = new List<IResultEvent>();
+
+            // Returns null rather than an illegal event when the unit cannot act.
+            if (!unit.CanGo())
+            {
+                return null;
+            }
+
+            int neededAP = GetCost(unit);
+
+            if (neededAP > unit.AP)
+            {
+                results.Add(new ActionIllegalEvent());
+                return results;
+            }
+
+            Weapon weapon = unit.GetCurrentWeapon();
+
+            // Weapons that need no ammo cannot be reloaded. The AP check above runs first, and no
+            // AP is taken on any failure.
+            if (!weapon.AmmoRequired)
+            {
+                results.Add(new ActionIllegalEvent());
+                return results;
+            }
+
+            bool weaponReloaded = weapon.Reload();
+
+            if (!weaponReloaded)
+            {
+                results.Add(new ActionIllegalEvent());
+                return results;
+            }
+
+            // AP is only taken once Reload reports success.
+            unit.AP -= neededAP;
+
+            results.Add(new WeaponReloadedEvent(unit));
+
+            return results;
+        }
+
+    }
+}

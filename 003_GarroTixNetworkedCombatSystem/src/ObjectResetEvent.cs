@@ -1,0 +1,38 @@
+using GarroTix.NetworkedCombatSystem;
+
+namespace GarroTix.NetworkedCombatSystem
+{
+	/// <summary>
+	/// Records a unit resetting an object, found again by tile and object id.
+	/// </summary>
+	public class ObjectResetEvent : BaseEvent, IResultEvent
+	{
+		protected int unitId = -1;
+		protected int tileId = -1;
+		protected string objectId = "";
+
+		public ObjectResetEvent()
+		{
+		}
+
+		public ObjectResetEvent(GameUnit unit, LevelObject obj)
+		{
+			this.unitId = unit.Id;
+			this.tileId = obj.TileId;
+			this.objectId = obj.Id;
+		}
+
+		public GameUnit Unit
+		{
+			get { return GarroTix.NetworkedCombatSystem.Combat.Model.GetUnit(unitId); }
+		}
+
+		public LevelObject UsedObject
+		{
+			get
+			{
+				return GarroTix.NetworkedCombatSystem.Combat.Model.GetLevelObject(tileId, objectId);
+			}
+		}
+	}
+}

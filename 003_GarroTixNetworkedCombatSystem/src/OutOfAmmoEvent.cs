@@ -1,0 +1,24 @@
+namespace GarroTix.NetworkedCombatSystem
+{
+	/// <summary>
+	/// Records that a unit has run out of ammunition, keeping only its id.
+	/// </summary>
+	public class OutOfAmmoEvent : BaseEvent, IResultEvent
+	{
+		protected int unitId = -1;
+
+		public OutOfAmmoEvent()
+		{
+		}
+
+		public OutOfAmmoEvent(GameUnit unit)
+		{
+			this.unitId = unit.Id;
+		}
+
+		public GameUnit Unit
+		{
+			get { return GarroTix.NetworkedCombatSystem.Combat.Model.GetUnit(unitId); }
+		}
+	}
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections;
+
+namespace GarroTix.NetworkedCombatSystem
+{
+	public class UnitDodgedEvent : BaseEvent, IResultEvent
+	{
+		protected string ids = "";
+
+		public UnitDodgedEvent()
+		{
+		}
+
+		/// <summary>
+		/// Ids are joined with underscores. For example, units 101 and 205 give "101_205".
+		/// </summary>
+		public UnitDodgedEvent(ArrayList units)
+		{
+			for(int i = 0; i < units.Count; i++)
+			{
+				GameUnit u = (GameUnit)units[i];
+				ids += u.Id.ToString();
+				if(i != units.Count -1)
+				{
+					ids += "_";
+				}
+			}
+		}
+
+		/// <summary>
+		/// An empty list leaves ids as "", and splitting that gives one empty item, which makes
+		/// Convert.ToInt32 throw.
+		/// </summary>
+		public ArrayList GetUnits()
+		{
+			string[] idss = ids.Split('_');
+
+			GarroTix.NetworkedCombatSystem.Model.GameModel m = Combat.Model;
+
+			ArrayList result = new ArrayList();
+			foreach(string s in idss)
+			{
+				result.Add(m.GetUnit(Convert.ToInt32(s)));
+			}
+			return result;
+		}
+	}
+}
