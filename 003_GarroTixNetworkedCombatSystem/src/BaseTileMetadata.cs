@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Xml;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using GarroTix.NetworkedCombatSystem.Collections;
 using GarroTix.NetworkedCombatSystem.Model;
 using UnityEngine;
 using GarroTix.Core;

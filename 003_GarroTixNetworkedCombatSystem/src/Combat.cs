@@ -150,7 +150,7 @@ namespace GarroTix.NetworkedCombatSystem
       
       // Network ownership is decided by comparing against NodeId, so a network game cannot start
       // without one.
-      if (CombatType != CombatTypes.Singleplayer && NodeId == "")
+      if (CombatType != CombatTypes.Single && NodeId == "")
       {
         Logging.Log(LogLevel.Error, "Cannot start multiplayer game when NodeId is not specified !");
         return;
@@ -166,7 +166,7 @@ namespace GarroTix.NetworkedCombatSystem
       SubscribeMessages();
            
       // ---- hra beziacka lokalne - ig --------
-      if (CombatType == CombatTypes.Singleplayer || CombatType == CombatTypes.Multiplayer ||
+      if (CombatType == CombatTypes.Single || CombatType == CombatTypes.Multiplayer ||
         Master)     // v pripade full networked hry to spusti iba master
       {
         

@@ -4,9 +4,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using GarroTix.NetworkedCombatSystem.Model;
 using GarroTix.NetworkedCombatSystem.Networking;
-using GarroTix.NetworkedCombatSystem.Collections;
-using GarroTix.NetworkedCombatSystem.Collections.Generic;
-using GarroTix.NetworkedCombatSystem.ActionResolveSystem;
 using GarroTix.Core;
 
 namespace GarroTix.NetworkedCombatSystem

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using GarroTix.Core;
 using UnityEngine;
 using GarroTix.NetworkedCombatSystem.Model;
-using GarroTix.AI.Model;
 using System.Runtime.Serialization;
 
 namespace GarroTix.NetworkedCombatSystem

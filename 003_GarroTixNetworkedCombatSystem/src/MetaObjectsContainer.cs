@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using GarroTix.NetworkedCombatSystem.Collections;
 using UnityEngine;
 using GarroTix.Core;
 

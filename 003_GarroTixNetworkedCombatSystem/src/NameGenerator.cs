@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-using GarroTix.NetworkedCombatSystem.Combat;
 using GarroTix.Core;
 
 namespace GarroTix.NetworkedCombatSystem

@@ -142,7 +142,7 @@ namespace GarroTix.NetworkedCombatSystem
     {
       // In singleplayer, Faction1 is the local side and every other faction is an enemy. Friend is
       // never returned here.
-      if (Combat.CombatType == CombatTypes.Singleplayer)
+      if (Combat.CombatType == CombatTypes.Single)
       {        
         if (this.faction == UnitFaction.Faction1)
         {
@@ -177,7 +177,7 @@ namespace GarroTix.NetworkedCombatSystem
 
     public bool BelongsToMe()
     {
-      if (Combat.CombatType == CombatTypes.Singleplayer)
+      if (Combat.CombatType == CombatTypes.Single)
       {
         return this.Faction == UnitFaction.Faction1;
       }
@@ -189,7 +189,7 @@ namespace GarroTix.NetworkedCombatSystem
 
     public bool BelongsToMyNetworkClient()
     {
-      if (Combat.CombatType == CombatTypes.Singleplayer)
+      if (Combat.CombatType == CombatTypes.Single)
       {
         // In singleplayer, every player counts as this client's, unlike BelongsToMe, which checks
         // the faction.

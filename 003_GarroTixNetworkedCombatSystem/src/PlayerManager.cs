@@ -70,7 +70,7 @@ namespace GarroTix.NetworkedCombatSystem
     
     public Player GetMyNetworkPlayer()
     {
-      if (Combat.CombatType == CombatTypes.Singleplayer)
+      if (Combat.CombatType == CombatTypes.Single)
         return null;
 
       foreach (Player cli in this.players)
@@ -87,7 +87,7 @@ namespace GarroTix.NetworkedCombatSystem
     /// </summary>
     public Player GetCoopNetworkPlayer()
     {
-      if (Combat.CombatType == CombatTypes.Singleplayer)
+      if (Combat.CombatType == CombatTypes.Single)
         return null;
 
       foreach (Player cli in this.players)

@@ -263,7 +263,7 @@ namespace GarroTix.NetworkedCombatSystem {
       if(tile == null) {
         return true;
       }
-      bool r = dj <= 0 ? tile.TestWall(3) : tile.TestWall(1);
+      bool r = dj <= 0 ? tile.TestWall(3, false) : tile.TestWall(1, false);
       return r;
     }
 
@@ -273,7 +273,7 @@ namespace GarroTix.NetworkedCombatSystem {
       if(tile == null) {
         return true;
       }
-      bool r = di <= 0 ? tile.TestWall(0) : tile.TestWall(2);
+      bool r = di <= 0 ? tile.TestWall(0, false) : tile.TestWall(2, false);
       return r;
     }
   }

@@ -6,8 +6,6 @@ using System.Runtime.Serialization;
 using GarroTix.AI;
 
 using GarroTix.NetworkedCombatSystem.Model;
-using GarroTix.NetworkedCombatSystem.View.Overlay;
-using GarroTix.NetworkedCombatSystem.View.LevelObj;
 
 namespace GarroTix.NetworkedCombatSystem.GameActions
 {

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 
-using GarroTix.NetworkedCombatSystem.Combat;
-using GarroTix.NetworkedCombatSystem.View.LevelObj;
-using GarroTix.NetworkedCombatSystem.View.UI;
-using GarroTix.NetworkedCombatSystem.StoryData;
 
 namespace GarroTix.NetworkedCombatSystem.GameActions
 {
@@ -47,7 +43,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         {
             if (simpleMode)
             {
-                TurnController.UnitGivesTurnQueued();
+                Combat.TurnController.UnitGivesTurnQueued();
                 return new List<IResultEvent>();
             }
 
@@ -55,7 +51,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
             Unit.Direction = direction;
             Unit.Angle = angle;
                         
-            TurnController.UnitGivesTurnQueued();
+            Combat.TurnController.UnitGivesTurnQueued();
             return new List<IResultEvent>();
         }
     }

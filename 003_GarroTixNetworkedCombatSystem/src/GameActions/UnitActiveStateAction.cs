@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 
-using GarroTix.NetworkedCombatSystem.Combat;
 using GarroTix.NetworkedCombatSystem.Model;
 
 namespace GarroTix.NetworkedCombatSystem.GameActions
@@ -45,7 +44,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         /// <summary>
         /// The action belongs to the current player, not to the target unit's owner.
         /// </summary>
-        public UnitActiveStateAction(GameUnit target, bool activeState, UnitControllerType? control, int minHealth, int health, int ammo) : base(TurnController.GetCurrentPlayer().Id)
+        public UnitActiveStateAction(GameUnit target, bool activeState, UnitControllerType? control, int minHealth, int health, int ammo) : base(Combat.TurnController.GetCurrentPlayer().Id)
         {
             this.targetId = target.Id;
             this.activeState = activeState;
@@ -67,7 +66,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         /// useName is not read; this overload is picked out from the tile label one by its
         /// parameter list.
         /// </summary>
-        public UnitActiveStateAction(bool useName, string name, bool activeState, UnitControllerType? control, int minHealth, int health, int ammo) : base(TurnController.GetCurrentPlayer().Id)
+        public UnitActiveStateAction(bool useName, string name, bool activeState, UnitControllerType? control, int minHealth, int health, int ammo) : base(Combat.TurnController.GetCurrentPlayer().Id)
         {
             this.name = name;
             this.activeState = activeState;
@@ -88,7 +87,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         /// <summary>
         /// The tile label is stored and exposed, but Execute does not use it to pick targets.
         /// </summary>
-        public UnitActiveStateAction(string tileLabel, bool activeState, UnitControllerType? control, int minHealth, int health, int ammo) : base(TurnController.GetCurrentPlayer().Id)
+        public UnitActiveStateAction(string tileLabel, bool activeState, UnitControllerType? control, int minHealth, int health, int ammo) : base(Combat.TurnController.GetCurrentPlayer().Id)
         {
             this.tileLabel = tileLabel;
             this.activeState = activeState;

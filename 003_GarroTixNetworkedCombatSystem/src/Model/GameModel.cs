@@ -9,7 +9,6 @@ using GarroTix.AI;
 using GarroTix.NetworkedCombatSystem.Stats;
 using GarroTix.NetworkedCombatSystem.Networking;
 using GarroTix.Core;
-using GarroTix.Core.Interface;
 namespace GarroTix.NetworkedCombatSystem.Model
 {
     [Serializable]

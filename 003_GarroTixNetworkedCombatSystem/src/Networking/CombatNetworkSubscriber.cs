@@ -18,7 +18,7 @@ namespace GarroTix.NetworkedCombatSystem.Networking
 			
             if(message.MessageType == ReceiveSyncModelMessage)
             {
-                if(Combat.CombatType == CombatType.Single || Combat.Master)
+                if(Combat.CombatType == CombatTypes.Single || Combat.Master)
                 {
                     Logging.Log(LogLevel.Notice, "Got ReceiveSyncModel message in Master or single mode");
                     return;
@@ -27,7 +27,7 @@ namespace GarroTix.NetworkedCombatSystem.Networking
             }
             else if (message.MessageType == ReceivePerformActionMessage)
             {
-                if(Combat.CombatType == CombatType.Single || !Combat.Master)
+                if(Combat.CombatType == CombatTypes.Single || !Combat.Master)
                 {
                     Logging.Log(LogLevel.Notice, "Got ReceivePerformAction message in single or non-master mode");
                     return;

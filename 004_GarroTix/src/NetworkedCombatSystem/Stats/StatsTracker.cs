@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model;
-using GarroTix.NetworkedCombatSystem.Combat;
 using GarroTix.SaveGameSystem;
 using GarroTix.Core;
 
@@ -143,7 +142,7 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
         /// Saves the current history
         /// </summary>
         private void SaveHistory() {
-            var currentMessageList = GameModel.Instance.GetStatMessages(PlayerManager.GetMyPlayer());
+            var currentMessageList = GameModel.Instance.GetStatMessages(Combat.PlayerManager.GetMyPlayer());
             foreach (var message in currentMessageList) {
                 messageHistory.Add(message);
             }
@@ -229,7 +228,7 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
 
 
         private void CalculateData() {
-            var currentMessageList = GameModel.Instance.GetStatMessages(PlayerManager.GetMyPlayer());
+            var currentMessageList = GameModel.Instance.GetStatMessages(Combat.PlayerManager.GetMyPlayer());
             CalculateData(currentMessageList, agregatedData);
         }
 
@@ -244,7 +243,7 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
             // Rebuilt from scratch each time, so it covers only the current session's messages.
             missionAgregatedData.Clear();
 
-            var currentMessageList = GameModel.Instance.GetStatMessages(PlayerManager.GetMyPlayer());
+            var currentMessageList = GameModel.Instance.GetStatMessages(Combat.PlayerManager.GetMyPlayer());
             CalculateData(currentMessageList, missionAgregatedData);
 
         }
