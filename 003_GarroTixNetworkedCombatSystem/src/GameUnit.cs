@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -9,7 +10,7 @@ using GarroTix.Core;
 namespace GarroTix.NetworkedCombatSystem
 {
 	[Serializable]
-	public class GameUnit: IContainerHolder, ISerializable, IUnit
+	public class GameUnit: IContainerHolder, ISerializable, IUnit, IEditorObjectAttributes
 	{
 		protected int id = -1;
 		protected string name = "";
@@ -659,6 +660,39 @@ namespace GarroTix.NetworkedCombatSystem
 			return false;
 		}
 		#endregion	
+
+		/// <summary>
+		/// What a unit needs to be rebuilt from a level or a saved game, as strings. Life is left
+		/// out while the unit has none, so a level saved from the editor keeps its units alive.
+		/// </summary>
+		public virtual Hashtable GetAttributes()
+		{
+			Hashtable data = new Hashtable();
+			data["id"] = id.ToString();
+			data["class"] = unitClass;
+			data["name"] = name;
+			data["owner"] = playerId.ToString();
+			data["faction"] = faction.ToString();
+			data["controller"] = controller.ToString();
+			data["dir"] = direction.ToString();
+			if(life > 0) data["life"] = life.ToString();
+			return data;
+		}
+
+		/// <summary>
+		/// In editor mode the id stays the one the editor gave the unit.
+		/// </summary>
+		public virtual void SetAttributes(Hashtable data, bool editorMode)
+		{
+			if(!editorMode && data["id"] != null) id = Convert.ToInt32((string)data["id"]);
+			if(data["class"] != null) unitClass = (string)data["class"];
+			if(data["name"] != null) name = (string)data["name"];
+			if(data["owner"] != null) playerId = Convert.ToInt32((string)data["owner"]);
+			if(data["faction"] != null) faction = (UnitFaction)Enum.Parse(typeof(UnitFaction), (string)data["faction"]);
+			if(data["controller"] != null) Controller = (UnitControllerType)Enum.Parse(typeof(UnitControllerType), (string)data["controller"]);
+			if(data["dir"] != null) Direction = (UnitDirections)Convert.ToInt32((string)data["dir"]);
+			if(data["life"] != null) life = Convert.ToInt32((string)data["life"]);
+		}
 		
 		private void APSetter(int val, bool removePalyerAP)
 		{

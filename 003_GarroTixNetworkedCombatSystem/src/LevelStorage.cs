@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using System.Xml;
+using System.Collections;
 using System.Collections.Generic;
 using GarroTix.Core;
 using GarroTix.NetworkedCombatSystem.Model;
@@ -359,8 +360,31 @@ namespace GarroTix.NetworkedCombatSystem
             AddLevelUnits(model, null);
         }
 
+        /// <summary>
+        /// Adds the units of the given "units" node, or of the loaded level when it is null: each is
+        /// built from its class template, given its attributes and posed on its tile "tid". A
+        /// unit without a name gets one from the unit generator, by its "country" and "gender".
+        /// </summary>
         public void AddLevelUnits(GameModel model, XmlNode unitsNode)
         {
+            if (unitsNode == null) unitsNode = doc.SelectSingleNode("//units");
+            foreach (XmlNode node in unitsNode.ChildNodes)
+            {
+                Hashtable attributes = DataHelper.GetAttributesHash(node);
+                GameUnit unit = new GameUnit((string)attributes["class"]);
+                unit.LoadContainer(UnitsStorage.Instance.GetContainer(unit.Class));
+                unit.SetAttributes(attributes, false);
+                if (unit.Name == "")
+                {
+                    List<string> usedNames = new List<string>();
+                    foreach (GameUnit u in model.Units) usedNames.Add(u.Name);
+                    Gender gender = attributes["gender"] != null ? (Gender)Enum.Parse(typeof(Gender), (string)attributes["gender"]) : Gender.Male;
+                    unit.Name = UnitGenerator.Instance.GenerateUnit((string)attributes["country"], gender, usedNames);
+                }
+                model.AddUnit(unit);
+                if (attributes["life"] != null) unit.Life = Convert.ToInt32((string)attributes["life"]);
+                model.GetTile(Convert.ToInt32((string)attributes["tid"])).PoseUnit(unit);
+            }
         }
 
         /// <summary>

@@ -13,6 +13,7 @@ namespace GarroTix.NetworkedCombatSystem
     /// Weapon with ammunition, range, hit chance and damage rules. Grenade weapons leave the
     /// container when thrown, and sector weapons damage every reachable tile inside an arc.
     /// </summary>
+    [Serializable]
     public class Weapon : UnitItem, ISerializable
     {
         protected WeaponSector damageSector;
@@ -42,6 +43,10 @@ namespace GarroTix.NetworkedCombatSystem
         protected double stunProbability = 0; // 0..1
 
         #region constructor
+
+        public Weapon()
+        {
+        }
 
         protected Weapon(SerializationInfo info, StreamingContext context)
             : base(info, context)

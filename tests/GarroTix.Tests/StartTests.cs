@@ -1,0 +1,63 @@
+using System.Collections;
+using GarroTix.NetworkedCombatSystem;
+using GarroTix.NetworkedCombatSystem.Model;
+using Xunit;
+
+namespace GarroTix.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartSetsTheShippedLevelsCombatGoingWithArmedUnitsOnTheirTiles()
+        {
+            GameModel model = TestGame.Start();
+
+            Assert.Same(model, Combat.Model);
+            Assert.Equal(CombatState.Game, Combat.State);
+            Assert.Equal("Warehouse", model.LevelName);
+            Assert.Equal(2, model.PlayerManagerInstance.Players.Count);
+            Assert.Equal(4, model.Units.Count);
+            int[] tiles = { 9, 49, 14, 54 };
+            for (int i = 0; i < tiles.Length; i++)
+            {
+                GameUnit unit = model.GetUnit(i + 1);
+                Assert.Equal(tiles[i], unit.SafeTileId);
+                Assert.Same(unit, model.GetTile(tiles[i]).Unit);
+                Assert.Equal(unit.MaxHealth, unit.Life);
+                Assert.Equal(10, unit.GetCurrentWeapon().LoadedAmmo);
+                Assert.NotNull(unit.Container.GetObject("Grenade"));
+                Assert.NotEqual("", unit.Name);
+            }
+            Assert.NotSame(model.GetUnit(1).GetCurrentWeapon(), model.GetUnit(2).GetCurrentWeapon());
+            Assert.Equal(2, model.LevelObjects.Count);
+            Assert.Same(model.GetUnit(1), Combat.TurnController.GetCurrentUnit());
+        }
+
+        [Fact]
+        public void UnitAttributesSurviveARoundTrip()
+        {
+            GameModel model = TestGame.Start();
+            GameUnit unit = model.GetUnit(3);
+            unit.Life = 33;
+            unit.Direction = UnitDirections.North;
+            Hashtable attributes = unit.GetAttributes();
+
+            GameUnit copy = new GameUnit();
+            copy.SetAttributes(attributes, false);
+
+            Assert.Equal(unit.Id, copy.Id);
+            Assert.Equal("Rifleman", copy.Class);
+            Assert.Equal(unit.Name, copy.Name);
+            Assert.Equal(1, copy.OwnerId);
+            Assert.Equal(UnitFaction.Faction2, copy.Faction);
+            Assert.Equal(UnitControllerType.Player, copy.Controller);
+            Assert.Equal(33, copy.Life);
+            Assert.Equal(UnitDirections.North, copy.Direction);
+
+            GameUnit editorUnit = new GameUnit("");
+            editorUnit.Id = 14;
+            editorUnit.SetAttributes(attributes, true);
+            Assert.Equal(14, editorUnit.Id);
+        }
+    }
+}
