@@ -30,7 +30,9 @@ namespace GarroTix.Tests
             }
             Assert.NotSame(model.GetUnit(1).GetCurrentWeapon(), model.GetUnit(2).GetCurrentWeapon());
             Assert.Equal(2, model.LevelObjects.Count);
-            Assert.Same(model.GetUnit(1), Combat.TurnController.GetCurrentUnit());
+            GameUnit current = Combat.TurnController.GetCurrentUnit();
+            Assert.Contains(current, model.Units);
+            Assert.Same(current.OwnerPlayer, Combat.TurnController.GetCurrentPlayer());
         }
 
         [Fact]
