@@ -186,6 +186,7 @@ namespace GarroTix.NetworkedCombatSystem
             }
             busy = oldTile.busy;
             cost = oldTile.cost;
+            extraAP = oldTile.extraAP;
             Meta.FullMetaObjectsList = new List<BaseTileMetadata>(oldTile.Meta.FullMetaObjectsList);
         }
 
@@ -842,11 +843,13 @@ namespace GarroTix.NetworkedCombatSystem
         }
 
         /// <summary>
-        /// This resets extraAP to 0, and GetExtraAP returns that value.
+        /// Sums the extra AP of the tile's terrain cost metadata on active layers; GetExtraAP
+        /// returns that value.
         /// </summary>
         public void BakeMetadata()
         {
             extraAP = 0;
+            foreach (TerrainCostMetadata terrain in meta.FindMetaObjects<TerrainCostMetadata>()) extraAP += terrain.ExtraAP;
         }
 
         public int GetExtraAP()

@@ -583,6 +583,7 @@ namespace GarroTix.NetworkedCombatSystem.Model
                 else
                 {
                     units.Remove(u);
+                    unitsHash.Remove(u.Id);
                 }
             }
 
