@@ -30,8 +30,8 @@ namespace GarroTix.NetworkedCombatSystem
 
         public override Vector3 GetOffset(int i, int j, float angle, float scale)
         {
-            // Odd columns are shifted by half a row, since 0.866 is half of 1.732 (about √3/2
-            // against √3). Columns are 1.5 apart. Example: i=1, j=0, scale 1 gives (1.5, 0, 0.866)
+            // Odd rows are shifted by half a column, since 0.866 is half of 1.732 (about √3/2
+            // against √3). Rows are 1.5 apart. Example: i=1, j=0, scale 1 gives (1.5, 0, 0.866)
             // before rotation.
             float off = (i % 2 != 0) ? 0.866f * scale : 0.0f;
             Vector3 v = new Vector3((float)i * 1.5f * scale, 0, (float)j * 1.732f * scale + off);
