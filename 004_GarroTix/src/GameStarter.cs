@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model;
 
@@ -11,12 +12,18 @@ namespace GarroTix
     {
         public static readonly string DefaultCampaign = "Skirmish";
         public static readonly string DefaultLevel = "Warehouse";
+        /// <summary>
+        /// Names the save folder: Example Studio/&lt;acronym&gt; under the user's application data.
+        /// </summary>
+        public static readonly string SaveAcronym = "GTX";
 
         /// <summary>
         /// Points the storages at the game's data and arms every unit class.
         /// </summary>
         public void Init()
         {
+            // The save slots first, so their folder and Slots file exist before any combat.
+            SaveGameSystem.SaveGameSystem.Instance.Init(new SaveGameSystem.SaveGameController(), SaveAcronym);
             GameDataSource dataSource = new GameDataSource();
             LevelStorage.DataSource = dataSource;
             UnitsStorage.DataSource = dataSource;
@@ -79,9 +86,10 @@ namespace GarroTix
         }
 
         /// <summary>
-        /// Builds the combat of a level with its two sides and starts it.
+        /// Builds the combat of a level with its two sides and starts it, with the objects and units
+        /// of a saved game where given, else the level's own.
         /// </summary>
-        public GameModel StartCombat(string campaign, string level)
+        public GameModel StartCombat(string campaign, string level, XmlNode objectsNode = null, XmlNode unitsNode = null)
         {
             Combat.Reset();
             GameModel model = new GameModel();
@@ -89,12 +97,12 @@ namespace GarroTix
             if (!LevelStorage.Instance.LoadData(campaign, level))
                 throw new System.IO.FileNotFoundException("Level not found: " + campaign + "/" + level);
             LevelStorage.Instance.UpdateModel(model);
-            LevelStorage.Instance.LoadLevelObjects(model, false);
+            LevelStorage.Instance.LoadLevelObjects(model, false, objectsNode);
             TeamStorage.Instance.Clear();
             TeamStorage.Instance.AddPlayer("Faction1", UnitFaction.Faction1, UnitControllerType.Player, "Faction1");
             TeamStorage.Instance.AddPlayer("Faction2", UnitFaction.Faction2, UnitControllerType.Player, "Faction2");
             model.PlayerManagerInstance.SetPlayers(TeamStorage.Instance.Players);
-            LevelStorage.Instance.AddLevelUnits(model);
+            LevelStorage.Instance.AddLevelUnits(model, unitsNode);
             model.StoryId = campaign;
             Combat.Start();
             return model;
