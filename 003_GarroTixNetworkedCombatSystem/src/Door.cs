@@ -192,8 +192,10 @@ namespace GarroTix.NetworkedCombatSystem
             // open is stored as text by GetAttributes, so it is parsed back with
             // Convert.ToBoolean.
             if (data["open"] != null) open = Convert.ToBoolean((string)data["open"]);
-            // Walls are locked only in game mode, so the editor keeps its own wall setup.
+            // In game mode the walls follow the door, so a saved open door opens the level's
+            // closed walls; the editor keeps its own wall setup.
             if ((!editorMode) && (!IsOpen)) LockWalls();
+            else if (!editorMode) OpenTheDoor();
         }
     }
 }
