@@ -133,8 +133,8 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
         }
 
         public void RecalculateData() {
-            // agregatedData is not cleared first, so the whole history is added onto the totals it
-            // already holds.
+            // The totals are rebuilt from the whole history.
+            agregatedData.Clear();
             CalculateData(messageHistory, agregatedData);
         }
 
