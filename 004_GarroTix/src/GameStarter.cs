@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model;
+using GarroTix.NetworkedCombatSystem.Stats;
+using GarroTix.Achievements;
 
 namespace GarroTix
 {
@@ -32,6 +34,18 @@ namespace GarroTix
                     container.Add(CreateGrenade());
                 }
             }
+            StatsTracker.Instance.LoadData();
+            // The repository's Init loads its achievements again on every call, so it runs once.
+            if (AchievementRepository.Instance.Achievements == null)
+            {
+                AchievementRepository.Instance.Init(typeof(GameStarter).Assembly);
+                AchievementRepository.Instance.AchievementLevelReached += ReportLevelReached;
+            }
+        }
+
+        private static void ReportLevelReached(Achievement achievement, AchievementLevel currentLevel, AchievementLevel newLevel)
+        {
+            System.Console.WriteLine("Achievement " + achievement.Name + ": " + newLevel);
         }
 
         private static Weapon CreateRifle()
@@ -96,6 +110,7 @@ namespace GarroTix
             model.PlayerManagerInstance.SetPlayers(TeamStorage.Instance.Players);
             LevelStorage.Instance.AddLevelUnits(model);
             model.StoryId = campaign;
+            new KillStatsSubscriber().Subscribe();
             Combat.Start();
             return model;
         }
