@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Xml;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model;
+using GarroTix.NetworkedCombatSystem.Stats;
+using GarroTix.Achievements;
 
 namespace GarroTix
 {
@@ -39,6 +41,18 @@ namespace GarroTix
                     container.Add(CreateGrenade());
                 }
             }
+            StatsTracker.Instance.LoadData();
+            // The repository's Init loads its achievements again on every call, so it runs once.
+            if (AchievementRepository.Instance.Achievements == null)
+            {
+                AchievementRepository.Instance.Init(typeof(GameStarter).Assembly);
+                AchievementRepository.Instance.AchievementLevelReached += ReportLevelReached;
+            }
+        }
+
+        private static void ReportLevelReached(Achievement achievement, AchievementLevel currentLevel, AchievementLevel newLevel)
+        {
+            System.Console.WriteLine("Achievement " + achievement.Name + ": " + newLevel);
         }
 
         private static Weapon CreateRifle()
@@ -104,6 +118,7 @@ namespace GarroTix
             model.PlayerManagerInstance.SetPlayers(TeamStorage.Instance.Players);
             LevelStorage.Instance.AddLevelUnits(model, unitsNode);
             model.StoryId = campaign;
+            new KillStatsSubscriber().Subscribe();
             Combat.Start();
             return model;
         }
