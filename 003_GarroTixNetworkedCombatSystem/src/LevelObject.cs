@@ -142,12 +142,12 @@ namespace GarroTix.NetworkedCombatSystem
 		}
 
 		/// <summary>
-		/// Returns false when a key is required and the unit's container holds it, and true
-		/// otherwise, including when no key is set.
+		/// Returns false when a key is required and the unit's container does not hold it, and
+		/// true otherwise, including when no key is set.
 		/// </summary>
 		public bool CanBeOpened(GameUnit unit)
 		{
-			if(KeyId != "" && unit.Container.GetObject(keyId) != null)
+			if(KeyId != "" && unit.Container.GetObject(keyId) == null)
 			{
 				return false;
 			}
