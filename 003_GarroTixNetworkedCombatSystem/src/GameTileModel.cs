@@ -842,11 +842,15 @@ namespace GarroTix.NetworkedCombatSystem
         }
 
         /// <summary>
-        /// This resets extraAP to 0, and GetExtraAP returns that value.
+        /// extraAP becomes the sum of the tile's terrain costs, and GetExtraAP returns that value.
         /// </summary>
         public void BakeMetadata()
         {
             extraAP = 0;
+            foreach (TerrainCostMetadata terrain in meta.FindMetaObjects<TerrainCostMetadata>())
+            {
+                extraAP += terrain.ExtraAP;
+            }
         }
 
         public int GetExtraAP()
