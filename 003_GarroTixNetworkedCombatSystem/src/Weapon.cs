@@ -234,11 +234,11 @@ namespace GarroTix.NetworkedCombatSystem
 
         /// <summary>
         /// A grenade is consumed whole by leaving its container. Other weapons lose ammoPerShot,
-        /// clamped at zero.
+        /// clamped at zero. Nothing is spent while the model's InfiniteAmmo is set.
         /// </summary>
         protected void UseAmmo()
         {
-            if (!AmmoRequired)
+            if (!AmmoRequired || Combat.Model.InfiniteAmmo)
                 return;
 
             if (!GrenadeDamage)

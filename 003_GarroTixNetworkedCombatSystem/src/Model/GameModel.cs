@@ -887,9 +887,15 @@ namespace GarroTix.NetworkedCombatSystem.Model
             return res;
         }
 
+        /// <summary>
+        /// True when the tile holds another living unit of the side of the unit on unitTile, and
+        /// that unit can reach it.
+        /// </summary>
         public bool HasFriendToExchange(GameTileModel unitTile, GameTileModel tile)
         {
-            return false;
+            GameUnit friend = tile.Unit;
+            return friend != null && tile != unitTile && !friend.IsDead() && !friend.IsEnemy(unitTile.Unit)
+                && unitTile.IsAccessible(tile);
         }
 
         public bool TileHasLevelObject(GameTileModel tile)
@@ -1054,8 +1060,19 @@ namespace GarroTix.NetworkedCombatSystem.Model
         protected virtual void AfterSynchronization()
         {
         }
+        /// <summary>
+        /// The win cheat ends the combat with the local side as the winner.
+        /// </summary>
         protected virtual void CheckGameOver()
         {
+            if (cheatWin)
+            {
+                State = CombatState.Finished;
+                Player me = playerManager.GetMyPlayer();
+                playerManager.SetPlayerWon(me);
+                playerManager.SetPlayerLost(GetOppositePlayer(me));
+                return;
+            }
             TurnControllerInstance.CheckGameOverByPlayersDeadState();
         }
         public virtual int GetNetworkClientId()
