@@ -419,6 +419,11 @@ namespace GarroTix.NetworkedCombatSystem
 
       // not picked, try next turn
 
+      // With no living unit left (one blast killed them all) no tick brings one: the combat ends
+      // in a draw instead.
+      if (GameModel.Instance.GetAliveUnits().Count == 0)
+        return;
+
       if (InitiativeTurnController.DebugMode)
         Logging.Log(LogLevel.Debug, "CANNOT PICK UNIT FOR THIS TURN: " + this.initiativeTurnsCount + " - GO TO NEXT TURN");
       // Counts consecutive ticks with no pickable unit, for example when all remaining units
