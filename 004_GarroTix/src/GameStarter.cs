@@ -97,6 +97,7 @@ namespace GarroTix
             LevelStorage.Instance.AddLevelUnits(model);
             model.StoryId = campaign;
             Combat.Start();
+            model.StartOrderList = ((InitiativeTurnController)Combat.TurnController).GetUnitsInOrder(6);
             return model;
         }
 

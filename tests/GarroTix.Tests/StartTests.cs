@@ -30,7 +30,7 @@ namespace GarroTix.Tests
             }
             Assert.NotSame(model.GetUnit(1).GetCurrentWeapon(), model.GetUnit(2).GetCurrentWeapon());
             Assert.Equal(2, model.LevelObjects.Count);
-            Assert.Same(model.GetUnit(1), Combat.TurnController.GetCurrentUnit());
+            Assert.Same(model.StartOrderList[0], Combat.TurnController.GetCurrentUnit());
         }
 
         [Fact]
