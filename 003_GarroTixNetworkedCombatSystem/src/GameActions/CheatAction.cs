@@ -101,16 +101,77 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 			resultEvents.Add( new ActionOKEvent());
 		}
 
+		/// <summary>
+		/// Format is "lose": the local side loses, the other side wins.
+		/// </summary>
 		private void Lose(GameModel model, List<IResultEvent> resultEvents)
 		{
+			Player me = Combat.PlayerManager.GetMyPlayer();
+			model.State = CombatState.Finished;
+			Combat.PlayerManager.SetPlayerLost(me);
+			Combat.PlayerManager.SetPlayerWon(model.GetOppositePlayer(me));
+			resultEvents.Add( new ActionOKEvent());
 		}
 
+		/// <summary>
+		/// Format is "megacont": a Mega level object on the current unit's tile, its container
+		/// holding a copy of each item the unit classes carry.
+		/// </summary>
  		private void AddMegacontainer(GameModel model, List<IResultEvent> resultEvents)
 		{
+			LevelObject obj = LevelObjectsStorage.Instance.Create(LevelObject.Mega);
+			obj.Pose(Combat.TurnController.GetCurrentUnit().SafeTile);
+			obj.LoadPersonalContainer(CreateMegaContainer());
+			model.LevelObjects.Add(obj);
+			resultEvents.Add(new NewLevelObjectEvent(obj));
 		}
 
+		/// <summary>
+		/// A new container with a copy of each item (one per id) the unit class templates carry.
+		/// </summary>
+		private static ObjectContainer CreateMegaContainer()
+		{
+			ObjectContainer container = new ObjectContainer();
+			foreach(GameUnit template in UnitsStorage.Instance.ObjectInstances.Values)
+			{
+				foreach(UnitItem item in template.Container.Objects)
+				{
+					if(container.GetObject(item.Id) == null) container.Add(item.Clone());
+				}
+			}
+			return container;
+		}
+
+        /// <summary>
+        /// The unit with that name; an unknown name is logged and reported as illegal.
+        /// </summary>
+        private GameUnit FindUnit(GameModel model, string name, List<IResultEvent> resultEvents)
+        {
+            GameUnit unit = model.FindUnit(name);
+            if (unit == null)
+            {
+                Logging.Log(LogLevel.ERROR, "Unknown unit: " + name);
+                resultEvents.Add(new ActionIllegalEvent());
+            }
+            return unit;
+        }
+
+        /// <summary>
+        /// Format is "openDoor_&lt;unit&gt;_&lt;tileId&gt;": the unit opens the door on that tile
+        /// from wherever it stands. A door that is open already or locked to the unit is illegal.
+        /// </summary>
         private void OpenDoor(GameModel model, string message, List<IResultEvent> resultEvents)
         {
+            string[] parts = message.Split('_');
+            GameUnit unit = FindUnit(model, parts[1], resultEvents);
+            if (unit == null) return;
+            Door door = model.GetLevelObject<Door>(Convert.ToInt32(parts[2]));
+            if (door == null || !door.Use(unit, resultEvents))
+            {
+                resultEvents.Add(new ActionIllegalEvent());
+                return;
+            }
+            resultEvents.Add(new ObjectUsedEvent(unit, door, true));
         }
 
         /// <summary>
@@ -185,21 +246,67 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
             }
         }
 
+		/// <summary>
+		/// Format is "addItem_&lt;unit&gt;_&lt;itemId&gt;": the unit gets a copy of that item as
+		/// the mega container holds it.
+		/// </summary>
 		private void AddItem(GameModel model, string message, List<IResultEvent> resultEvents)
 		{
+			string[] parts = message.Split('_');
+			GameUnit unit = FindUnit(model, parts[1], resultEvents);
+			if(unit == null) return;
+			UnitItem item = CreateMegaContainer().GetObject(parts[2]);
+			if(item == null)
+			{
+				resultEvents.Add(new ActionIllegalEvent());
+				return;
+			}
+			unit.Container.Add(item);
+			resultEvents.Add(new UnitInventoryUpdatedEvent());
 		}
 
+		/// <summary>
+		/// Format is "removeItem_&lt;unit&gt;_&lt;itemId&gt;": one item with that id leaves the
+		/// unit's container.
+		/// </summary>
 		private void RemoveItem(GameModel model, string message, List<IResultEvent> resultEvents)
 		{
+			string[] parts = message.Split('_');
+			GameUnit unit = FindUnit(model, parts[1], resultEvents);
+			if(unit == null) return;
+			unit.Container.Remove(parts[2]);
+			resultEvents.Add(new UnitInventoryUpdatedEvent());
 		}
 
+		/// <summary>
+		/// Format is "hitUnit_&lt;unit&gt;_&lt;damage&gt;": the current unit deals that damage to
+		/// the unit, which dies when its life runs out.
+		/// </summary>
 		private void HitUnit(GameModel model, string message, List<IResultEvent> resultEvents)
 		{
+			string[] parts = message.Split('_');
+			GameUnit unit = FindUnit(model, parts[1], resultEvents);
+			if(unit == null) return;
+			GameUnit attacker = Combat.TurnController.GetCurrentUnit();
+			int hit = unit.Hit(Convert.ToInt32(parts[2]), attacker, resultEvents);
+			resultEvents.Add(new UnitHitEvent(unit, hit, false, attacker));
+			if(unit.ProcessDeath(resultEvents))
+			{
+				resultEvents.Add(new UnitKilledEvent(unit, null, attacker.Name, attacker.SafeTileId));
+			}
 		}
 		
+		/// <summary>
+		/// Format is "resetAmmo_&lt;unit&gt;": the unit's current weapon gets its default ammo
+		/// back.
+		/// </summary>
 		private void ResetAmmo(GameModel model, string message, List<IResultEvent> resultEvents)
 		{
-
+			string[] parts = message.Split('_');
+			GameUnit unit = FindUnit(model, parts[1], resultEvents);
+			if(unit == null) return;
+			unit.GetCurrentWeapon().ResetAmmo();
+			resultEvents.Add(new WeaponReloadedEvent(unit));
 		}		
 		
 		/// <summary>
@@ -227,8 +334,32 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 			SpawnUnit(model, message, UnitControllerType.AI, resultEvents); 
 		}
 
+		/// <summary>
+		/// Format is "spawn_&lt;class&gt;_&lt;tileId&gt;_&lt;playerId&gt;_&lt;name&gt;": a new unit
+		/// of that class for that player on a free tile. It takes its first turn as any unit new
+		/// to the combat does.
+		/// </summary>
  		private void SpawnUnit(GameModel model, string message, UnitControllerType control, List<IResultEvent> resultEvents)
 		{
+			string[] parts = message.Split('_');
+			GameTileModel tile = model.GetTile(Convert.ToInt32(parts[2]));
+			Player player = Combat.PlayerManager.GetPlayerById(Convert.ToInt32(parts[3]));
+			if(tile == null || !tile.IsFree() || player == null)
+			{
+				resultEvents.Add(new ActionIllegalEvent());
+				return;
+			}
+			GameUnit unit = new GameUnit(parts[1]);
+			unit.LoadContainer(UnitsStorage.Instance.GetContainer(unit.Class));
+			foreach(GameUnit u in model.Units) unit.Id = Math.Max(unit.Id, u.Id + 1);
+			unit.Name = parts[4];
+			unit.OwnerId = player.Id;
+			unit.Faction = player.Faction;
+			unit.Controller = control;
+			model.AddUnit(unit);
+			tile.PoseUnit(unit);
+			unit.CalculateNewUnitInitiativeTurn();
+			resultEvents.Add(new UnitAddedEvent(unit));
 		}
 
     }
