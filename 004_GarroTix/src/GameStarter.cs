@@ -120,6 +120,7 @@ namespace GarroTix
             model.StoryId = campaign;
             new KillStatsSubscriber().Subscribe();
             Combat.Start();
+            model.StartOrderList = ((InitiativeTurnController)Combat.TurnController).GetUnitsInOrder(6);
             return model;
         }
 

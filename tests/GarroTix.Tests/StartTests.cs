@@ -31,7 +31,7 @@ namespace GarroTix.Tests
             Assert.NotSame(model.GetUnit(1).GetCurrentWeapon(), model.GetUnit(2).GetCurrentWeapon());
             Assert.Equal(2, model.LevelObjects.Count);
             GameUnit current = Combat.TurnController.GetCurrentUnit();
-            Assert.Contains(current, model.Units);
+            Assert.Same(model.StartOrderList[0], current);
             Assert.Same(current.OwnerPlayer, Combat.TurnController.GetCurrentPlayer());
         }
 
