@@ -44,7 +44,8 @@ namespace GarroTix
                     {
                         if (unit.Faction == me.Faction)
                             continue;
-                        StatsTracker.Instance.Track(me, KillStat, 1, unit.Class, killed.WeaponId);
+                        // A kill with no weapon (a cheat's) is keyed by the class alone.
+                        StatsTracker.Instance.Track(me, KillStat, 1, killed.WeaponId == "" ? new[] { unit.Class } : new[] { unit.Class, killed.WeaponId });
                         MessageBroker.Instance.SendMessage(AchievementQueues.Events, this, AchievementEvents.EnemyKilled, killed.WeaponId);
                     }
                 }
