@@ -8,6 +8,7 @@ namespace GarroTix.NetworkedCombatSystem
     /// 
     /// The second difference after Door is that the switch is only active when not activated already.
     /// </summary>
+    [System.Serializable]
     public class ControlSwitch : LevelObject
     {
         protected bool activated = false;

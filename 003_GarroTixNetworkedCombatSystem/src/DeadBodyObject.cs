@@ -6,6 +6,7 @@ namespace GarroTix.NetworkedCombatSystem
     /// This class defines a dead body object of a certain unit class,
     /// with the unit's prefab and the name of its animation.
     /// </summary>
+    [System.Serializable]
     public class DeadBodyObject : LevelObject
     {
         protected string unitClass = "";

@@ -14,6 +14,7 @@ namespace GarroTix.NetworkedCombatSystem
     /// the door is locked until it is used with the correct
     /// key object (KeyId == Key's Id)
     /// </summary>
+    [Serializable]
     public class Door : LevelObject, IEditorObjectAttributes
     {
         protected bool open = false;

@@ -12,6 +12,7 @@ namespace GarroTix.NetworkedCombatSystem
 	/// A map object placed on one tile. It can share another object's container through a linked
 	/// tile id, and it round-trips its state through editor attribute tables.
 	/// </summary>
+	[Serializable]
 	public class LevelObject : IContainerHolder, IEditorObjectAttributes
 	{
 		public static readonly string Invisible = "Invisible";

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using GarroTix.NetworkedCombatSystem;
 
 namespace GarroTix.NetworkedCombatSystem
@@ -5,11 +7,14 @@ namespace GarroTix.NetworkedCombatSystem
 	/// <summary>
 	/// Records an attempt on a locked object, along with the key it needed.
 	/// </summary>
+	[Serializable]
 	public class ObjectLockedEvent : BaseEvent, IResultEvent
 	{
 		protected int unitId = -1;
 		protected int tileId = -1;
 		protected string keyId = "";
+
+		protected ObjectLockedEvent(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
 		public ObjectLockedEvent()
 		{

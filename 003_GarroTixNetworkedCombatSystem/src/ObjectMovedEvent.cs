@@ -1,13 +1,19 @@
+using System;
+using System.Runtime.Serialization;
+
 namespace GarroTix.NetworkedCombatSystem
 {
 	/// <summary>
 	/// Records a move from tile tid1 to tile tid2.
 	/// </summary>
+	[Serializable]
 	public class ObjectMovedEvent : BaseEvent, IResultEvent
 	{
 		protected int tid1 = -1;
 		protected int tid2 = -1;
 		
+		protected ObjectMovedEvent(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
 		public ObjectMovedEvent()
 		{
 		}

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using GarroTix.NetworkedCombatSystem;
 
 namespace GarroTix.NetworkedCombatSystem
@@ -5,11 +7,14 @@ namespace GarroTix.NetworkedCombatSystem
 	/// <summary>
 	/// Records a unit resetting an object, found again by tile and object id.
 	/// </summary>
+	[Serializable]
 	public class ObjectResetEvent : BaseEvent, IResultEvent
 	{
 		protected int unitId = -1;
 		protected int tileId = -1;
 		protected string objectId = "";
+
+		protected ObjectResetEvent(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
 		public ObjectResetEvent()
 		{

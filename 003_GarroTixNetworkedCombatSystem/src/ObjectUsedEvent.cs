@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using GarroTix.NetworkedCombatSystem;
 
 namespace GarroTix.NetworkedCombatSystem
@@ -5,12 +7,15 @@ namespace GarroTix.NetworkedCombatSystem
 	/// <summary>
 	/// Records a unit using an object, found again by tile and object id.
 	/// </summary>
+	[Serializable]
 	public class ObjectUsedEvent : BaseEvent, IResultEvent
 	{
 		protected int unitId = -1;
 		protected int tileId = -1;
 		protected string objectId = "";
 		protected bool cheatMode = false;
+
+		protected ObjectUsedEvent(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
 		public ObjectUsedEvent()
 		{

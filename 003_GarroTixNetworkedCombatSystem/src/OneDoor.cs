@@ -6,6 +6,7 @@ namespace GarroTix.NetworkedCombatSystem
 	/// <summary>
 	/// A door that covers one tile, because its second tile is its own tile.
 	/// </summary>
+	[System.Serializable]
 	public class OneDoor : Door, IEditorObjectAttributes
 	{
 		public OneDoor()

@@ -1,11 +1,15 @@
 using System;
+using System.Runtime.Serialization;
 using System.Collections;
 
 namespace GarroTix.NetworkedCombatSystem
 {
+	[Serializable]
 	public class UnitDodgedEvent : BaseEvent, IResultEvent
 	{
 		protected string ids = "";
+
+		protected UnitDodgedEvent(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
 		public UnitDodgedEvent()
 		{

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using GarroTix.Core;
 using GarroTix.NetworkedCombatSystem.Model;
 
@@ -6,12 +8,15 @@ namespace GarroTix.NetworkedCombatSystem
     /// <summary>
     /// Event is triggered when a unit's weapons have been reloaded.
     /// </summary>
+    [Serializable]
     public class WeaponReloadedEvent : BaseEvent, IResultEvent
     {
         /// <summary>
         /// Only the unit id is stored. It stays -1 until set by the constructor or UnitId.
         /// </summary>
         protected int unitId = -1;
+
+        protected WeaponReloadedEvent(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public WeaponReloadedEvent()
         { }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Collections.Generic;
 using GarroTix.Core;
 using GarroTix.NetworkedCombatSystem.Model;
@@ -8,9 +9,12 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
     /// <summary>
     /// Debug command. The string picks a handler, and its parameters follow, separated by '_'.
     /// </summary>
-    public class CheatAction : BaseAction, IAction
+    [Serializable]
+    public class CheatAction : BaseAction, ISerializable, IAction
     {
 		protected string cheat = "";
+		protected CheatAction(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
 		public CheatAction() 
 		{            
         }

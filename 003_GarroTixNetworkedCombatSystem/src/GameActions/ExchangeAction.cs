@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using System.Collections.Generic;
 using GarroTix.NetworkedCombatSystem.Model;
 
@@ -7,10 +9,13 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
     /// unit1 is the acting side: it pays the AP and turns to face unit2. Both units reload their
     /// containers.
     /// </summary>
-    public class ExchangeAction : BaseAction, IAction
+    [Serializable]
+    public class ExchangeAction : BaseAction, ISerializable, IAction
     {
         protected ObjectContainer container1;
         protected ObjectContainer container2;
+
+        protected ExchangeAction(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public ExchangeAction()
         {

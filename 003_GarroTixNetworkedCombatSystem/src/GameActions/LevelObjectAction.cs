@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using System.Collections.Generic;
 using GarroTix.NetworkedCombatSystem.Model;
 
@@ -6,12 +8,15 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
     /// <summary>
     /// Keeps ids and the direction as ints; the unit is resolved from the model on each access.
     /// </summary>
-    public class LevelObjectAction : BaseAction, IAction
+    [Serializable]
+    public class LevelObjectAction : BaseAction, ISerializable, IAction
     {
         protected int unitId = -1;
         protected int tileId = -1;
         protected int direction = 0;
         
+        protected LevelObjectAction(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
         public LevelObjectAction()
         {
         }

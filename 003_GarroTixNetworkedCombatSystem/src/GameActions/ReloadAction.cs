@@ -1,8 +1,11 @@
+using System;
+using System.Runtime.Serialization;
 using System.Collections.Generic;
 
 namespace GarroTix.NetworkedCombatSystem.GameActions
 {
-    public class ReloadAction : BaseAction, IAction
+    [Serializable]
+    public class ReloadAction : BaseAction, ISerializable, IAction
     {
         ////////////////////////////////////////////////////////////////
         // ATTRIBUTES //////////////////////////////////////////////////
@@ -16,6 +19,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         ////////////////////////////////////////////////////////////////
         //  CONSTRUCTORS ///////////////////////////////////////////////
         //
+
+        protected ReloadAction(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public ReloadAction() { }
 

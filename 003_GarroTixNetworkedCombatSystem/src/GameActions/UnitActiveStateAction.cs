@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -5,7 +7,8 @@ using GarroTix.NetworkedCombatSystem.Model;
 
 namespace GarroTix.NetworkedCombatSystem.GameActions
 {
-    public class UnitActiveStateAction : BaseAction, IAction
+    [Serializable]
+    public class UnitActiveStateAction : BaseAction, ISerializable, IAction
     {
         ////////////////////////////////////////////////////////////////
         // ATTRIBUTES //////////////////////////////////////////////////
@@ -39,6 +42,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         ////////////////////////////////////////////////////////////////
         //  CONSTRUCTORS ///////////////////////////////////////////////
         //
+        protected UnitActiveStateAction(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
         public UnitActiveStateAction() { }
 
         /// <summary>

@@ -1,10 +1,13 @@
+using System;
+using System.Runtime.Serialization;
 using System.Collections.Generic;
 
 using GarroTix.NetworkedCombatSystem.Model;
 
 namespace GarroTix.NetworkedCombatSystem.GameActions
 {
-    public class UnitContainerAction : BaseAction, IAction
+    [Serializable]
+    public class UnitContainerAction : BaseAction, ISerializable, IAction
     {
         ////////////////////////////////////////////////////////////////
         // ATTRIBUTES //////////////////////////////////////////////////
@@ -21,6 +24,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         ////////////////////////////////////////////////////////////////
         //  CONSTRUCTORS ///////////////////////////////////////////////
         //
+
+        protected UnitContainerAction(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public UnitContainerAction() { }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.Serialization;
 using System.Collections.Generic;
 
 namespace GarroTix.NetworkedCombatSystem.GameActions
@@ -5,7 +7,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
     /// <summary>
     /// UnitItemAction defines an item use by an unit
     /// </summary>
-    public class UnitItemAction : BaseAction, IAction
+    [Serializable]
+    public class UnitItemAction : BaseAction, ISerializable, IAction
     {
         ////////////////////////////////////////////////////////////////
         // ATTRIBUTES //////////////////////////////////////////////////
@@ -20,6 +23,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         ////////////////////////////////////////////////////////////////
         //  CONSTRUCTORS ///////////////////////////////////////////////
         //
+
+        protected UnitItemAction(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public UnitItemAction() { }
 
