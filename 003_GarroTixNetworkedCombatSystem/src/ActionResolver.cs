@@ -72,6 +72,8 @@ namespace GarroTix.NetworkedCombatSystem
 				{
 					// If we are not the master client, and we got the request to perform an action,
 					// than this means we are inside the master client offline mode
+					// The action goes to the master in this resolver's bytes (ToByteArray).
+					currentAction = action;
 
 					MessageBroker.Instance.SendMessage(
 						SystemQueues.NetworkMessages,
@@ -134,7 +136,7 @@ namespace GarroTix.NetworkedCombatSystem
 			MemoryStream ms = new MemoryStream(data);
 			ms.Position = 0;
 			BinaryFormatter bf = new BinaryFormatter();
-			IAction ma = bf.Deserialize(ms) as IAction;
+			IAction ma = (bf.Deserialize(ms) as ActionResolver).CurrentAction;
 			ms.Close();
 
 			return ma;
