@@ -1051,8 +1051,18 @@ namespace GarroTix.NetworkedCombatSystem.Model
         protected virtual void AfterUpdateActions()
         {
         }
+        /// <summary>
+        /// The grid and the level objects are not sent: they are rebuilt from the level this node
+        /// has loaded (LevelStorage.LoadData), and the living units are posed on their tiles.
+        /// </summary>
         protected virtual void AfterSynchronization()
         {
+            LevelStorage.Instance.DeserealizeGrid(this);
+            foreach (GameUnit unit in GetAliveUnits())
+            {
+                GetTile(unit.SafeTileId).PoseUnit(unit);
+            }
+            LevelStorage.Instance.LoadLevelObjects(this, false);
         }
         protected virtual void CheckGameOver()
         {
