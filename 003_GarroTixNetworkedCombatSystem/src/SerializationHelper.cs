@@ -26,18 +26,16 @@ namespace GarroTix.NetworkedCombatSystem
                 info.AddValue(name, null);
                 return;
             }
-            info.AddValue(name, list.ToArray());
+            // The list itself, not a copy of its items: BinaryFormatter fills a list's items in only
+            // after the owner's deserialization constructor has run, so a copy made there would hold
+            // nulls.
+            info.AddValue(name, list);
         }
         public static List<T> DeserializeList<T>(SerializationInfo info, string name)
         {
-            T[] arr = null;
-            if (TryGetValue(info, name, out arr))
-            {
-                if (arr == null)
-                    return null;
-                return new List<T>(arr);
-            }
-            return null;
+            List<T> list = null;
+            TryGetValue(info, name, out list);
+            return list;
         }
 
         public static void SerializeDictionary<TKey, TValue>(SerializationInfo info, string name, Dictionary<TKey, TValue> dic)
@@ -93,51 +91,15 @@ namespace GarroTix.NetworkedCombatSystem
 
         public static void SerializeDictionaryList<TKey, TValue>(SerializationInfo info, string name, Dictionary<TKey, List<TValue>> dic)
         {
-            if (dic == null)
-            {
-                info.AddValue(name + ":null", null);
-                return;
-            }
-            TKey[] keys = new TKey[dic.Keys.Count];
-            List<TValue[]> vals = new List<TValue[]>();
-            int i = 0;
-            foreach (TKey key in dic.Keys)
-            {
-                List<TValue> val = dic[key];
-                TValue[] arr = val.ToArray();
-
-                keys[i] = key;
-                vals.Add(arr);
-                i++;
-            }
-            info.AddValue(name + ":keys", keys);
-            info.AddValue(name + ":vals", vals.ToArray());
+            // The dictionary itself, as SerializeList keeps a list: it is rebuilt only after the whole
+            // graph has been read, when its lists hold their items.
+            info.AddValue(name, dic);
         }
 
         public static Dictionary<TKey, List<TValue>> DeserializeDictionaryList<TKey, TValue>(SerializationInfo info, string name)
         {
-            object obj = null;
-            if (TryGetValue(info, name + ":null", out obj) && obj == null)
-            {
-                return null;
-            }
-            TKey[] keys = null;
-            TValue[][] vals = null;
-            if (!TryGetValue(info, name + ":keys", out keys))
-                return null;
-            object _vals = null;
-            // Uses the Type overload so the jagged array is read as TValue[][].
-            TryGetValue(info, name + ":vals", typeof(TValue[][]), out _vals);
-            vals = (TValue[][])_vals;
-
-            Dictionary<TKey, List<TValue>> dic = new Dictionary<TKey, List<TValue>>();
-            for (int i = 0; i < keys.Length; i++)
-            {
-                TKey key = keys[i];
-                TValue[] arr = vals[i];
-                List<TValue> val = new List<TValue>(arr);
-                dic[key] = val;
-            }
+            Dictionary<TKey, List<TValue>> dic = null;
+            TryGetValue(info, name, out dic);
             return dic;
         }
 
@@ -197,7 +159,7 @@ namespace GarroTix.NetworkedCombatSystem
             return dicDic;
         }
         /// <summary>
-        /// Reads back what Serialize wrote: a ":null" marker, ArrayList and Hashtable arrays,
+        /// Reads back what Serialize wrote: a ":null" marker, an ArrayList, Hashtable arrays,
         /// ":enum" names, or plain values.
         /// </summary>
         public static void Deserialize(object obj, SerializationInfo info, StreamingContext context)
@@ -219,12 +181,12 @@ namespace GarroTix.NetworkedCombatSystem
                     continue;
                 }
 
-                // ArrayList is stored as an object array and rebuilt here.
+                // An ArrayList is stored whole (see Serialize).
                 if (fieldInfo.FieldType == typeof(ArrayList))
                 {
-                    object[] arr = null;
+                    ArrayList arr = null;
                     if (TryGetValue(info, fieldInfo.Name, out arr))
-                        fieldInfo.SetValue(obj, new ArrayList(arr));
+                        fieldInfo.SetValue(obj, arr);
                 }
                 else if (fieldInfo.FieldType == typeof(Hashtable))
                 {
@@ -325,8 +287,8 @@ namespace GarroTix.NetworkedCombatSystem
                 ArrayList list = val as ArrayList;
                 if (list != null)
                 {
-                    object[] arr = list.ToArray();
-                    info.AddValue(fieldInfo.Name, arr);
+                    // Kept whole, as SerializeList keeps a list.
+                    info.AddValue(fieldInfo.Name, list);
                     continue;
                 }
 
