@@ -13,6 +13,8 @@ namespace GarroTix
     {
         public static int Main(string[] args)
         {
+            if (args.Length > 1 && NetworkGame.Roles.Contains(args[0]))
+                return new NetworkGame().Run(args);
             string campaign = args.Length > 0 ? args[0] : GameStarter.DefaultCampaign;
             string level = args.Length > 1 ? args[1] : GameStarter.DefaultLevel;
             GameModel model = new GameStarter().Start(campaign, level);

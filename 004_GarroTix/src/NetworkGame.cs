@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using GarroTix.Core;
+using GarroTix.NetworkedCombatSystem;
+using GarroTix.NetworkedCombatSystem.Model;
+using PeerLink;
+
+namespace GarroTix
+{
+    /// <summary>
+    /// Runs the program as one node of a networked combat, linked to the other node on
+    /// 127.0.0.1:port. MasterClient: "master" holds the combat and performs what its client sends;
+    /// "client" plays both teams and gets the master's model after each action. Multiplayer:
+    /// "host" starts the combat and hands it over (Combat.Continue); "join" receives it. The node
+    /// that starts listens, the other connects. Each node prints the state after each model update
+    /// and runs until the combat ends, its input closes or the link closes.
+    /// </summary>
+    public class NetworkGame : IMessageSubscriber
+    {
+        public static readonly List<string> Roles = new List<string>(new string[] { "master", "client", "host", "join" });
+
+        private const int ConnectTimeoutMs = 30000;
+
+        private readonly ManualResetEvent done = new ManualResetEvent(false);
+
+        /// <summary>
+        /// Arguments: role port [campaign] [level].
+        /// </summary>
+        public int Run(string[] args)
+        {
+            string role = args[0];
+            int port = Convert.ToInt32(args[1]);
+            string campaign = args.Length > 2 ? args[2] : GameStarter.DefaultCampaign;
+            string level = args.Length > 3 ? args[3] : GameStarter.DefaultLevel;
+            bool starts = role == "master" || role == "host";
+            Combat.CombatType = role == "master" || role == "client" ? CombatTypes.MasterClient : CombatTypes.Multiplayer;
+            Combat.Master = role == "master";
+            Combat.NodeId = role;
+            GameStarter starter = new GameStarter();
+            starter.Init();
+            GameModel model = null;
+            if (starts)
+            {
+                model = starter.StartCombat(campaign, level);
+                List<Player> players = model.PlayerManagerInstance.Players;
+                // The client plays both teams; in Multiplayer each peer plays one.
+                players[0].NetworkId = role == "master" ? "client" : "host";
+                players[1].NetworkId = role == "master" ? "client" : "join";
+                Program.Print(model);
+            }
+            else
+            {
+                // A synced model is made whole from this level (GameModel.AfterSynchronization).
+                LevelStorage.Instance.LoadData(campaign, level);
+                Combat.SubscribeMessages();
+            }
+            Peer peer = starts ? Peer.Listen(port) : Peer.Connect(port, ConnectTimeoutMs);
+            NetworkConnection connection = new NetworkConnection(peer);
+            connection.Subscribe();
+            MessageBroker.Instance.AddSubscriber(SystemQueues.CombatMessages, this, new List<int>(new int[] { (int)CombatMessages.ModelUpdated }));
+            if (role == "master")
+                model.Send();
+            else if (role == "host")
+                Combat.Continue();
+            new Thread(() => { connection.ReceiveAll(); done.Set(); }) { IsBackground = true }.Start();
+            new Thread(() => { while (Console.In.ReadLine() != null) { } done.Set(); }) { IsBackground = true }.Start();
+            done.WaitOne();
+            peer.Dispose();
+            return 0;
+        }
+
+        public void OnMessage(string queueName, Message message)
+        {
+            Program.Print(Combat.Model);
+            if (Combat.State == CombatState.Finished || Combat.State == CombatState.Draw)
+                done.Set();
+        }
+    }
+}
