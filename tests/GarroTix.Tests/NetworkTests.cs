@@ -251,11 +251,18 @@ namespace GarroTix.Tests
                 return output.ToString().Split('\n').Any(l => l.StartsWith("Unit " + unitId + ": ") && l.Contains(", tile " + tileId + ","));
         }
 
+        /// <summary>
+        /// Checked under Combat.ActionLocker, as what arrives is dispatched under it: a model
+        /// loaded by the receiving thread is then whole.
+        /// </summary>
         private static void WaitFor(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
+            while (true)
             {
+                lock (Combat.ActionLocker)
+                    if (condition())
+                        return;
                 Assert.True(watch.ElapsedMilliseconds < TimeoutMs, "timed out");
                 Thread.Sleep(50);
             }
