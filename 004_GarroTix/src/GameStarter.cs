@@ -20,6 +20,11 @@ namespace GarroTix
         public static readonly string SaveAcronym = "GTX";
 
         /// <summary>
+        /// The network ids of the two players, set before a networked combat starts.
+        /// </summary>
+        public string[] NetworkIds = { "", "" };
+
+        /// <summary>
         /// Points the storages at the game's data and arms every unit class.
         /// </summary>
         public void Init()
@@ -113,14 +118,16 @@ namespace GarroTix
             LevelStorage.Instance.UpdateModel(model);
             LevelStorage.Instance.LoadLevelObjects(model, false, objectsNode);
             TeamStorage.Instance.Clear();
-            TeamStorage.Instance.AddPlayer("Faction1", UnitFaction.Faction1, UnitControllerType.Player, "Faction1");
-            TeamStorage.Instance.AddPlayer("Faction2", UnitFaction.Faction2, UnitControllerType.Player, "Faction2");
+            TeamStorage.Instance.AddPlayer("Faction1", UnitFaction.Faction1, UnitControllerType.Player, "Faction1", NetworkIds[0]);
+            TeamStorage.Instance.AddPlayer("Faction2", UnitFaction.Faction2, UnitControllerType.Player, "Faction2", NetworkIds[1]);
             model.PlayerManagerInstance.SetPlayers(TeamStorage.Instance.Players);
             LevelStorage.Instance.AddLevelUnits(model, unitsNode);
             model.StoryId = campaign;
             new KillStatsSubscriber().Subscribe();
             Combat.Start();
-            model.StartOrderList = ((InitiativeTurnController)Combat.TurnController).GetUnitsInOrder(6);
+            // A MasterClient client starts nothing: its model comes from the master.
+            if (model.State == CombatState.Game)
+                model.StartOrderList = ((InitiativeTurnController)Combat.TurnController).GetUnitsInOrder(6);
             return model;
         }
 

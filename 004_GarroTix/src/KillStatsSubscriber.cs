@@ -33,7 +33,8 @@ namespace GarroTix
             Player me = model.PlayerManagerInstance.GetMyPlayer();
             ActionResolver resolver = model.ActionResolverInstance;
             // The first update of a combat comes before any action.
-            if (resolver.CurrentAction != null && resolver.ResultEvents != null && resolver.CurrentAction.Sender.Faction == me.Faction)
+            // A node with no player of its own (a MasterClient master) has no side to count for.
+            if (me != null && resolver.CurrentAction != null && resolver.ResultEvents != null && resolver.CurrentAction.Sender.Faction == me.Faction)
             {
                 foreach (IResultEvent result in resolver.ResultEvents)
                 {

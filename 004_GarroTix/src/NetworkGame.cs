@@ -42,11 +42,9 @@ namespace GarroTix
             GameModel model = null;
             if (starts)
             {
-                model = starter.StartCombat(campaign, level);
-                List<Player> players = model.PlayerManagerInstance.Players;
                 // The client plays both teams; in Multiplayer each peer plays one.
-                players[0].NetworkId = role == "master" ? "client" : "host";
-                players[1].NetworkId = role == "master" ? "client" : "join";
+                starter.NetworkIds = role == "master" ? new string[] { "client", "client" } : new string[] { "host", "join" };
+                model = starter.StartCombat(campaign, level);
                 Program.Print(model);
             }
             else
