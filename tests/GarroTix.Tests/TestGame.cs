@@ -26,6 +26,7 @@ namespace GarroTix.Tests
                     CopyFolder(Path.Combine(ProjectFolder, "Assets"), Path.Combine(folder, "Assets"));
                     Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "config"));
                     Directory.SetCurrentDirectory(folder);
+                    AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(folder, true);
                 }
                 return folder;
             }
