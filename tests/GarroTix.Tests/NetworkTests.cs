@@ -78,9 +78,9 @@ namespace GarroTix.Tests
                     Assert.IsType(action.GetType(), received);
                     Assert.Equal(Bytes(action), Bytes(received));
 
-                    // The model, with the action's events, after the action is performed.
+                    // The model, with the action's events, after the master performs what it received.
                     Combat.CombatType = CombatTypes.Single;
-                    Combat.ActionResolver.PerformAction(action);
+                    Combat.ActionResolver.PerformAction(received);
                     Assert.NotEmpty(Combat.ActionResolver.ResultEvents);
                     byte[] bytes = model.ToByteArray();
                     Assert.NotNull(bytes);

@@ -30,12 +30,12 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 
         public GameUnit Unit1
         {
-            get { return container1.Holder as GameUnit; }
+            get { return GameModel.Instance.GetUnit((container1.Holder as GameUnit).Id); }
         }
 
         public GameUnit Unit2
         {
-            get { return container2.Holder as GameUnit; }
+            get { return GameModel.Instance.GetUnit((container2.Holder as GameUnit).Id); }
         }
         
         /// <summary>

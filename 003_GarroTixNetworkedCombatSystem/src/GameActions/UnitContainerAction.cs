@@ -37,6 +37,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
             this.unitContainer = unitContainer;
             this.levelContainer = levelContainer;
             this.tileId = tileId;
+            unitId = unitContainer.GetUnit().Id;
         }
         public UnitContainerAction(GameUnit unit, int tileId) : base (unit.OwnerId)
         {
