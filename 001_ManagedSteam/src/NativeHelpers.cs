@@ -11,8 +11,6 @@ namespace ManagedSteam {
 		/// </summary>
 		internal static T ConvertStruct<T>(IntPtr data, int dataSize) where T : struct {
 			int size = Marshal.SizeOf<T>();
-			if (data == IntPtr.Zero)
-				throw new ArgumentNullException("data");
 			if (dataSize < size)
 				throw new ArgumentException(string.Format("Buffer of {0} bytes is smaller than {1} ({2} bytes).", dataSize, typeof(T).Name, size), "dataSize");
 			return Marshal.PtrToStructure<T>(data);

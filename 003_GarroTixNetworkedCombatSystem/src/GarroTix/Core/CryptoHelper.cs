@@ -61,8 +61,6 @@ namespace GarroTix.Core
             {
                 aes.Key = key;
                 byte[] iv = new byte[aes.BlockSize / 8];
-                if (bytes.Length < iv.Length)
-                    throw new CryptographicException("File too short: " + path + ".ft");
                 System.Array.Copy(bytes, iv, iv.Length);
                 byte[] data = aes.DecryptCbc(new System.ReadOnlySpan<byte>(bytes, iv.Length, bytes.Length - iv.Length), iv);
                 doc.LoadXml(Encoding.UTF8.GetString(data));
