@@ -362,8 +362,7 @@ namespace GarroTix.NetworkedCombatSystem
 
         /// <summary>
         /// Adds the units of the given "units" node, or of the loaded level when it is null: each is
-        /// built from its class template, given its attributes and posed on its tile "tid". A
-        /// unit without a name gets one from the unit generator, by its "country" and "gender".
+        /// built from its class template, given its attributes and posed on its tile "tid".
         /// </summary>
         public void AddLevelUnits(GameModel model, XmlNode unitsNode)
         {
@@ -374,13 +373,6 @@ namespace GarroTix.NetworkedCombatSystem
                 GameUnit unit = new GameUnit((string)attributes["class"]);
                 unit.LoadContainer(UnitsStorage.Instance.GetContainer(unit.Class));
                 unit.SetAttributes(attributes, false);
-                if (unit.Name == "")
-                {
-                    List<string> usedNames = new List<string>();
-                    foreach (GameUnit u in model.Units) usedNames.Add(u.Name);
-                    Gender gender = attributes["gender"] != null ? (Gender)Enum.Parse(typeof(Gender), (string)attributes["gender"]) : Gender.Male;
-                    unit.Name = UnitGenerator.Instance.GenerateUnit((string)attributes["country"], gender, usedNames);
-                }
                 model.AddUnit(unit);
                 if (attributes["life"] != null) unit.Life = Convert.ToInt32((string)attributes["life"]);
                 model.GetTile(Convert.ToInt32((string)attributes["tid"])).PoseUnit(unit);

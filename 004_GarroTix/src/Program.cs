@@ -17,7 +17,16 @@ namespace GarroTix
                 return new NetworkGame().Run(args);
             string campaign = args.Length > 0 ? args[0] : GameStarter.DefaultCampaign;
             string level = args.Length > 1 ? args[1] : GameStarter.DefaultLevel;
-            GameModel model = new GameStarter().Start(campaign, level);
+            GameModel model;
+            try
+            {
+                model = new GameStarter().Start(campaign, level);
+            }
+            catch (System.IO.FileNotFoundException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
             Print(model);
             return 0;
         }

@@ -77,6 +77,10 @@ namespace GarroTix.Tests
             Assert.Equal("<finish><KillAll /></finish>", saved.SelectSingleNode("//level/finish").OuterXml);
             Assert.Null(saved.SelectSingleNode("//cameraPad"));
             Assert.Equal(Describe(model), Describe(OpenInEditor("Copy")));
+            // The saved copy plays as the shipped level, with the same named units.
+            string[] names = TestGame.Start().Units.Select(u => u.Name).ToArray();
+            Assert.Equal(4, names.Distinct().Count(n => n != ""));
+            Assert.Equal(names, new GameStarter().Start(GameStarter.DefaultCampaign, "Copy").Units.Select(u => u.Name));
         }
 
         [Fact]

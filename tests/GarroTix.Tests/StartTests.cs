@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.IO;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model;
 using Xunit;
@@ -33,6 +35,26 @@ namespace GarroTix.Tests
             GameUnit current = Combat.TurnController.GetCurrentUnit();
             Assert.Same(model.StartOrderList[0], current);
             Assert.Same(current.OwnerPlayer, Combat.TurnController.GetCurrentPlayer());
+            // The save folder is made under XDG_CONFIG_HOME, which did not exist before the start.
+            Assert.True(File.Exists(Path.Combine(TestGame.Folder, "config", "Example Studio", GameStarter.SaveAcronym, "Slots.ft")));
+        }
+
+        [Fact]
+        public void AMissingLevelEndsTheProgramWithOneLineOnStandardError()
+        {
+            TestGame.Start();
+            StringWriter error = new StringWriter();
+            TextWriter standardError = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                Assert.Equal(1, Program.Main(new[] { GameStarter.DefaultCampaign, "Nowhere" }));
+            }
+            finally
+            {
+                Console.SetError(standardError);
+            }
+            Assert.Equal("Level not found: Skirmish/Nowhere" + Environment.NewLine, error.ToString());
         }
 
         [Fact]

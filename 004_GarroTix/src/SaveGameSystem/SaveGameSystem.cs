@@ -62,7 +62,7 @@ namespace GarroTix.SaveGameSystem {
 
                 // Reads the acronym from the singleton, so paths built before Init use the default
                 // folder name.
-                destinationFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "/Example Studio/" + SaveGameSystem.Instance.gameAcronym;
+                destinationFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create) + "/Example Studio/" + SaveGameSystem.Instance.gameAcronym;
 
             } else if (Application.platform == RuntimePlatform.IPhonePlayer) {
                 destinationFolder = Application.dataPath + "/../../Documents";

@@ -20,13 +20,13 @@ namespace GarroTix.Core
     }
 
     /// <summary>
-    /// Writes log lines to the console; lines below Info are left out.
+    /// Writes log lines to the console; lines below Notice (the loaders' Info chatter) are left out.
     /// </summary>
     public static class Logging
     {
         public static void Log(LogLevel level, string message)
         {
-            if (level < LogLevel.Info)
+            if (level < LogLevel.Notice)
                 return;
             Console.Error.WriteLine("[" + level + "] " + message);
         }
