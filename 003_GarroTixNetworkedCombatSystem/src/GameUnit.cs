@@ -486,7 +486,7 @@ namespace GarroTix.NetworkedCombatSystem
 			return life < MaxHealth;
 		}
 
-        // Handles removing the unit from tiles when the unit dies
+        // Handles removing the unit from tiles when the unit dies, leaving its dead body there
         // Returns true if the unit was killed
 		public virtual bool ProcessDeath(List<IResultEvent> resultEvents)
 		{
@@ -494,7 +494,17 @@ namespace GarroTix.NetworkedCombatSystem
 			{
 	            GameTileModel tile = this.SafeTile;
 	            if (tile != null)
-					tile.RemoveUnit(this);			
+				{
+					tile.RemoveUnit(this);
+					// The body stays on the tile, a container of the unit's items.
+					DeadBodyObject body = (DeadBodyObject)LevelObjectsStorage.Instance.Create(LevelObject.DeadBody);
+					body.UnitClass = Class;
+					body.UnitPrefab = prefab;
+					body.Pose(tile);
+					body.LoadPersonalContainer(container.Clone());
+					Combat.Model.LevelObjects.Add(body);
+					resultEvents.Add(new UnitBecomesContainerEvent(this, tile));
+				}
 				
 				if(this == Combat.TurnController.GetCurrentUnit())
 				{

@@ -19,6 +19,7 @@ namespace GarroTix.Tests
             Assert.Equal(2, jack.Container.Objects.Count(i => i.Id == "Grenade"));
             Assert.IsType<UnitInventoryUpdatedEvent>(Assert.Single(Cheat("removeItem_Jack Miller_Rifle")));
             Assert.Null(jack.Container.GetObject("Rifle"));
+            Assert.IsType<ActionIllegalEvent>(Assert.Single(Cheat("resetAmmo_Jack Miller")));
             Assert.IsType<ActionIllegalEvent>(Assert.Single(Cheat("addItem_Jack Miller_Sword")));
             Assert.IsType<ActionIllegalEvent>(Assert.Single(Cheat("addItem_Nobody_Rifle")));
 
@@ -33,6 +34,7 @@ namespace GarroTix.Tests
             Assert.Single(Cheat("hitUnit_Ivan Petrov_60").OfType<UnitKilledEvent>());
             Assert.True(ivan.IsDead());
             Assert.True(model.GetTile(14).IsEmpty());
+            Assert.IsType<ActionIllegalEvent>(Assert.Single(Cheat("hitUnit_Ivan Petrov_10")));
 
             Assert.True(Assert.IsType<ObjectUsedEvent>(Assert.Single(Cheat("openDoor_Jack Miller_27"))).CheatMode);
             Assert.True(model.GetLevelObject<Door>(27).IsOpen);

@@ -227,7 +227,7 @@ namespace GarroTix.Tests
         }
 
         [Fact]
-        public void LootingMovesItemsOutOfALevelObjectsContainer()
+        public void LootingMovesItemsOutOfALevelObjectsContainerAndAKilledUnitsBody()
         {
             GameModel model = TestGame.Start();
             GameUnit unit = TurnOf(model, 1);
@@ -243,6 +243,21 @@ namespace GarroTix.Tests
             Assert.Equal(2, unit.Container.Objects.Count(i => i.Id == "Rifle"));
             Assert.Null(mega.Container.GetObject("Rifle"));
             Assert.Equal(8, unit.AP);
+
+            // A killed enemy beside the unit leaves its body on its tile, holding its items.
+            Cheat("move_Ivan Petrov_10_true");
+            DeadBodyObject body = Assert.Single(Cheat("hitUnit_Ivan Petrov_80").OfType<UnitBecomesContainerEvent>()).UsedObject;
+            Assert.Equal(10, body.TileId);
+            Assert.Equal("Rifleman", body.UnitClass);
+            Assert.Equal(new[] { "Rifle", "Grenade" }, body.Container.Objects.Select(i => i.Id));
+            Assert.Contains(model.GetTile(10), model.GetUsableLevelObjectTiles(unit).Cast<GameTileModel>());
+            mine = unit.CloneContainer();
+            loot = new ObjectContainer();
+            loot.JoinFrom(body.Container);
+            loot.MoveTo(mine, "Grenade");
+            Assert.IsType<ObjectUsedEvent>(Assert.Single(Perform(new UnitContainerAction(mine, loot, 10))));
+            Assert.Equal(2, unit.Container.Objects.Count(i => i.Id == "Grenade"));
+            Assert.Equal(new[] { "Rifle" }, body.Container.Objects.Select(i => i.Id));
         }
 
         [Fact]

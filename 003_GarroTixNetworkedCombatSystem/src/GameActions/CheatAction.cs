@@ -284,13 +284,18 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 
 		/// <summary>
 		/// Format is "hitUnit_&lt;unit&gt;_&lt;damage&gt;": the current unit deals that damage to
-		/// the unit, which dies when its life runs out.
+		/// the unit, which dies when its life runs out. A dead unit is illegal.
 		/// </summary>
 		private void HitUnit(GameModel model, string message, List<IResultEvent> resultEvents)
 		{
 			string[] parts = message.Split('_');
 			GameUnit unit = FindUnit(model, parts[1], resultEvents);
 			if(unit == null) return;
+			if(unit.IsDead())
+			{
+				resultEvents.Add(new ActionIllegalEvent());
+				return;
+			}
 			GameUnit attacker = Combat.TurnController.GetCurrentUnit();
 			int hit = unit.Hit(Convert.ToInt32(parts[2]), attacker, resultEvents);
 			resultEvents.Add(new UnitHitEvent(unit, hit, false, attacker));
@@ -302,13 +307,18 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 		
 		/// <summary>
 		/// Format is "resetAmmo_&lt;unit&gt;": the unit's current weapon gets its default ammo
-		/// back.
+		/// back. A unit with no weapon is illegal.
 		/// </summary>
 		private void ResetAmmo(GameModel model, string message, List<IResultEvent> resultEvents)
 		{
 			string[] parts = message.Split('_');
 			GameUnit unit = FindUnit(model, parts[1], resultEvents);
 			if(unit == null) return;
+			if(unit.GetCurrentWeapon() == null)
+			{
+				resultEvents.Add(new ActionIllegalEvent());
+				return;
+			}
 			unit.GetCurrentWeapon().ResetAmmo();
 			resultEvents.Add(new WeaponReloadedEvent(unit));
 		}		
