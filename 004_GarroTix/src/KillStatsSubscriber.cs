@@ -51,7 +51,8 @@ namespace GarroTix
                     }
                 }
             }
-            if (!applied && (model.State == CombatState.Finished || model.State == CombatState.Draw))
+            // Nor any stats to apply.
+            if (me != null && !applied && (model.State == CombatState.Finished || model.State == CombatState.Draw))
             {
                 applied = true;
                 StatsTracker.Instance.ApplyData();

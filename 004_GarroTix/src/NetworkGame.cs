@@ -4,6 +4,7 @@ using System.Threading;
 using GarroTix.Core;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model;
+using GarroTix.NetworkedCombatSystem.Networking;
 using PeerLink;
 
 namespace GarroTix
@@ -14,7 +15,7 @@ namespace GarroTix
     /// "client" plays both teams and gets the master's model after each action. Multiplayer:
     /// "host" starts the combat and hands it over (Combat.Continue); "join" receives it. The node
     /// that starts listens, the other connects. Each node prints the state after each model update
-    /// and runs until the combat ends, its input closes or the link closes.
+    /// and runs until it receives the end of the combat, its input closes or the link closes.
     /// </summary>
     public class NetworkGame : IMessageSubscriber
     {
@@ -57,6 +58,8 @@ namespace GarroTix
             NetworkConnection connection = new NetworkConnection(peer);
             connection.Subscribe();
             MessageBroker.Instance.AddSubscriber(SystemQueues.CombatMessages, this, new List<int>(new int[] { (int)CombatMessages.ModelUpdated }));
+            // After the combat's own subscriber, which loads the received model.
+            MessageBroker.Instance.AddSubscriber(SystemQueues.NetworkMessages, this, new List<int>(new int[] { (int)NetworkMessages.ReceiveSyncModel }));
             if (role == "master")
                 model.Send();
             else if (role == "host")
@@ -68,10 +71,15 @@ namespace GarroTix
             return 0;
         }
 
+        /// <summary>
+        /// Prints each model update. A node ends on a finished model that it receives; the node
+        /// that sends it (after its own update) ends when the other node leaves.
+        /// </summary>
         public void OnMessage(string queueName, Message message)
         {
-            Program.Print(Combat.Model);
-            if (Combat.State == CombatState.Finished || Combat.State == CombatState.Draw)
+            if (queueName == SystemQueues.CombatMessages)
+                Program.Print(Combat.Model);
+            else if (Combat.State == CombatState.Finished || Combat.State == CombatState.Draw)
                 done.Set();
         }
     }

@@ -100,6 +100,8 @@ namespace GarroTix.Tests
             GameUnit unit = Combat.TurnController.GetCurrentUnit();
             GameTileModel target = FreeNeighbour(unit);
             Combat.ActionResolver.PerformAction(new MoveAction(unit, target));
+            Combat.ActionResolver.PerformAction(new CheatAction("openDoor_" + unit.Name + "_27"));
+            Combat.ActionResolver.PerformAction(new CheatAction("megacont"));
             try
             {
                 Combat.CombatType = CombatTypes.Multiplayer;
@@ -112,7 +114,9 @@ namespace GarroTix.Tests
                     Assert.Same(u, synced.GetTile(u.SafeTileId).Unit);
                 Assert.Equal(target.Id, synced.GetUnit(unit.Id).SafeTileId);
                 Assert.Equal(model.LevelObjects.Cast<LevelObject>().Select(o => o.GetType() + "@" + o.TileId), synced.LevelObjects.Cast<LevelObject>().Select(o => o.GetType() + "@" + o.TileId));
-                Assert.True(synced.GetTile(27).GetWallLocked(1));
+                Assert.True(synced.GetLevelObject<Door>(27).IsOpen);
+                Assert.False(synced.GetTile(27).GetWallLocked(1));
+                Assert.Equal(new[] { "Rifle", "Grenade" }, synced.GetLevelObject<LevelObject>(target.Id).Container.Objects.Select(i => i.Id));
                 Assert.True(synced.GetTile(0).Busy);
 
                 GameUnit next = Combat.TurnController.GetCurrentUnit();
@@ -152,10 +156,52 @@ namespace GarroTix.Tests
                 Assert.Same(Combat.Model.GetUnit(unit.Id), Combat.Model.GetTile(target.Id).Unit);
                 Assert.IsType<MoveOKEvent>(Combat.ActionResolver.ResultEvents[0]);
                 WaitFor(() => Shows(output, unit.Id, target.Id));
+
+                // The door the client opens is open in the model it gets back, and a unit goes through.
+                Assert.True(Play(new CheatAction("openDoor_" + unit.Name + "_27")).GetLevelObject<Door>(27).IsOpen);
+                Play(new CheatAction("move_" + unit.Name + "_27_true"));
+                Assert.Equal(28, Play(new MoveAction(unit, Combat.Model.GetTile(28))).GetUnit(unit.Id).SafeTileId);
+
+                // The client ends the combat; the master lives on until its client leaves.
+                Play(new CheatAction("hitUnit_Ivan Petrov_80"));
+                GameModel finished = Play(new CheatAction("hitUnit_Oleg Sokolov_80"));
+                Assert.Equal(CombatState.Finished, finished.State);
+                Assert.Equal(UnitFaction.Faction1, finished.PlayerManagerInstance.GetWinner().Faction);
+                WaitFor(() => Printed(output, "state Finished"));
+                Assert.False(master.HasExited);
+                peer.Dispose();
+                Assert.True(master.WaitForExit(TimeoutMs));
+                Assert.Equal(0, master.ExitCode);
             }
             finally
             {
                 Stop(master, peer);
+            }
+        }
+
+        [Fact]
+        public void AMasterEndsTheCombatWithTheCheatSendersSideAsWinnerOrLoser()
+        {
+            TestGame.Start();
+            try
+            {
+                Combat.CombatType = CombatTypes.MasterClient;
+                Combat.Master = true;
+                Combat.NodeId = "master";
+                foreach (string cheat in new[] { "win", "lose" })
+                {
+                    GameStarter starter = new GameStarter();
+                    starter.NetworkIds = new[] { "client", "client" };
+                    GameModel model = starter.Start(GameStarter.DefaultCampaign, GameStarter.DefaultLevel);
+                    Player sender = Combat.TurnController.GetCurrentPlayer();
+                    Combat.ActionResolver.PerformAction(new CheatAction(cheat));
+                    Assert.Equal(CombatState.Finished, model.State);
+                    Assert.Same(cheat == "win" ? sender : model.GetOppositePlayer(sender), Combat.PlayerManager.GetWinner());
+                }
+            }
+            finally
+            {
+                Restore();
             }
         }
 
@@ -184,11 +230,27 @@ namespace GarroTix.Tests
                 Combat.Continue();
 
                 WaitFor(() => Shows(output, unit.Id, target.Id));
+                // A node that receives the end of the combat prints it and stops by itself.
+                Combat.ActionResolver.PerformAction(new CheatAction("win"));
+                WaitFor(() => Printed(output, "state Finished"));
+                Assert.True(join.WaitForExit(TimeoutMs));
+                Assert.Equal(0, join.ExitCode);
             }
             finally
             {
                 Stop(join, peer);
             }
+        }
+
+        /// <summary>
+        /// A client's action, and the model the master sends back after it.
+        /// </summary>
+        private static GameModel Play(IAction action)
+        {
+            GameModel before = Combat.Model;
+            Combat.ActionResolver.PerformAction(action);
+            WaitFor(() => Combat.Model != before);
+            return Combat.Model;
         }
 
         private static GameTileModel FreeNeighbour(GameUnit unit)
@@ -243,6 +305,12 @@ namespace GarroTix.Tests
             process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             process.BeginOutputReadLine();
             return process;
+        }
+
+        private static bool Printed(StringBuilder output, string text)
+        {
+            lock (output)
+                return output.ToString().Contains(text);
         }
 
         private static bool Shows(StringBuilder output, int unitId, int tileId)

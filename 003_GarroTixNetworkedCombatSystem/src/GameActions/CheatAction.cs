@@ -106,11 +106,12 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 		}
 
 		/// <summary>
-		/// Format is "lose": the local side loses, the other side wins.
+		/// Format is "lose": the local side loses, the other side wins. On a node with no player of
+		/// its own (a MasterClient master) the side of the cheat's sender loses.
 		/// </summary>
 		private void Lose(GameModel model, List<IResultEvent> resultEvents)
 		{
-			Player me = Combat.PlayerManager.GetMyPlayer();
+			Player me = Combat.PlayerManager.GetMyPlayer() ?? Sender;
 			model.State = CombatState.Finished;
 			Combat.PlayerManager.SetPlayerLost(me);
 			Combat.PlayerManager.SetPlayerWon(model.GetOppositePlayer(me));

@@ -5,6 +5,7 @@ using System;
 using UnityEngine;
 using System.Runtime.Serialization;
 using System.IO;
+using System.Xml;
 using GarroTix.AI;
 using GarroTix.NetworkedCombatSystem.Stats;
 using GarroTix.NetworkedCombatSystem.Networking;
@@ -59,6 +60,13 @@ namespace GarroTix.NetworkedCombatSystem.Model
 
         [NonSerialized]
         private Dictionary<int, GameUnit> unitsHash = new Dictionary<int, GameUnit>();
+        /// <summary>
+        /// The level objects of a received model, as the save game writes them.
+        /// </summary>
+        [NonSerialized]
+        private string levelObjectsXml;
+        [NonSerialized]
+        private List<ObjectContainer> levelObjectContainers;
 
         protected bool firstUpdate = false;
 
@@ -69,6 +77,8 @@ namespace GarroTix.NetworkedCombatSystem.Model
             startOrderList = SerializationHelper.DeserializeList<GameUnit>(info, "startOrderList");
             layers = SerializationHelper.DeserializeDictionary<string, bool>(info, "layers");
             statsMessages = SerializationHelper.DeserializeDictionaryList<int, StatsMessage>(info, "statsMessages");
+            levelObjectsXml = info.GetString("levelObjects");
+            levelObjectContainers = SerializationHelper.DeserializeList<ObjectContainer>(info, "levelObjectContainers");
 
         }
 
@@ -88,6 +98,15 @@ namespace GarroTix.NetworkedCombatSystem.Model
             SerializationHelper.SerializeList(info, "startOrderList", startOrderList);
             SerializationHelper.SerializeDictionary(info, "layers", layers);
             SerializationHelper.SerializeDictionaryList(info, "statsMessages", statsMessages);
+            XmlDocument doc = new XmlDocument();
+            doc.AppendChild(doc.CreateElement("model"));
+            LevelStorage.Instance.SaveGameState(this, doc.DocumentElement);
+            info.AddValue("levelObjects", doc.SelectSingleNode("//objects").OuterXml);
+            // The save game leaves the containers out: they go beside it, in the same order.
+            List<ObjectContainer> containers = new List<ObjectContainer>();
+            foreach (LevelObject levelObject in levelObjects)
+                containers.Add(levelObject.GetPersonalContainer());
+            SerializationHelper.SerializeList(info, "levelObjectContainers", containers);
         }
 
         public List<GameUnit> StartOrderList{
@@ -1059,8 +1078,10 @@ namespace GarroTix.NetworkedCombatSystem.Model
         {
         }
         /// <summary>
-        /// The grid and the level objects are not sent: they are rebuilt from the level this node
-        /// has loaded (LevelStorage.LoadData), and the living units are posed on their tiles.
+        /// The grid is not sent: it is rebuilt from the level this node has loaded
+        /// (LevelStorage.LoadData), the living units are posed on their tiles, and the level
+        /// objects are rebuilt from the state the model carries, as a saved game's are, with their
+        /// containers.
         /// </summary>
         protected virtual void AfterSynchronization()
         {
@@ -1069,17 +1090,22 @@ namespace GarroTix.NetworkedCombatSystem.Model
             {
                 GetTile(unit.SafeTileId).PoseUnit(unit);
             }
-            LevelStorage.Instance.LoadLevelObjects(this, false);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(levelObjectsXml);
+            LevelStorage.Instance.LoadLevelObjects(this, false, doc.DocumentElement);
+            for (int i = 0; i < levelObjectContainers.Count; i++)
+                ((LevelObject)levelObjects[i]).LoadPersonalContainer(levelObjectContainers[i]);
         }
         /// <summary>
-        /// The win cheat ends the combat with the local side as the winner.
+        /// The win cheat ends the combat with the local side as the winner, or on a node with no
+        /// player of its own (a MasterClient master) the side of the cheat's sender.
         /// </summary>
         protected virtual void CheckGameOver()
         {
             if (cheatWin)
             {
                 State = CombatState.Finished;
-                Player me = playerManager.GetMyPlayer();
+                Player me = playerManager.GetMyPlayer() ?? actionResolver.CurrentAction.Sender;
                 playerManager.SetPlayerWon(me);
                 playerManager.SetPlayerLost(GetOppositePlayer(me));
                 return;
