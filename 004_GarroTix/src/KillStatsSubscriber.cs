@@ -51,7 +51,7 @@ namespace GarroTix
                     }
                 }
             }
-            // Nor any stats to apply.
+            // A node with no player of its own has no stats to apply either.
             if (me != null && !applied && (model.State == CombatState.Finished || model.State == CombatState.Draw))
             {
                 applied = true;

@@ -130,7 +130,7 @@ namespace GarroTix.Tests
         }
 
         [Fact]
-        public void AClientPlaysAMoveAgainstTheProgramAsMaster()
+        public void AClientPlaysTheCombatToItsEndAgainstTheProgramAsMaster()
         {
             int port = FreePort();
             StringBuilder output = new StringBuilder();
