@@ -136,6 +136,7 @@ namespace GarroTix.NetworkedCombatSystem
 			MemoryStream ms = new MemoryStream(data);
 			ms.Position = 0;
 			BinaryFormatter bf = new BinaryFormatter();
+			bf.Binder = new NetworkTypesBinder();
 			IAction ma = (bf.Deserialize(ms) as ActionResolver).CurrentAction;
 			ms.Close();
 

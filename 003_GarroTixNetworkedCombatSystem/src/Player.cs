@@ -155,14 +155,14 @@ namespace GarroTix.NetworkedCombatSystem
       }      
       else
       {
-        // This branch expects a player owned by this node. GetMyNetworkPlayer returns null when
-        // none is found.
+        // GetMyNetworkPlayer returns null on a node that owns no player: every player is an
+        // enemy there.
         Player myCli = Combat.PlayerManager.GetMyNetworkPlayer();
-        if (this.Id == myCli.Id)
+        if (myCli != null && this.Id == myCli.Id)
         {
           return PlayerRelation.Me;
         }
-        else if (this.faction == myCli.Faction)
+        else if (myCli != null && this.faction == myCli.Faction)
         {
           // A different player on the local player's faction counts as a co-op ally.
           return PlayerRelation.Friend;

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
 using GarroTix.Core;
@@ -86,6 +88,12 @@ namespace GarroTix.Tests
                     Assert.NotNull(bytes);
                     Assert.Equal(Describe(model), Describe(GameModel.FromByteArray(bytes)));
                 }
+
+                // Bytes that hold a type no model or action is made of are refused, not built.
+                MemoryStream foreign = new MemoryStream();
+                new BinaryFormatter().Serialize(foreign, new StringBuilder("text"));
+                Assert.Throws<SerializationException>(() => GameModel.FromByteArray(foreign.ToArray()));
+                Assert.Throws<SerializationException>(() => ActionResolver.FromByteArray(foreign.ToArray()));
             }
             finally
             {
@@ -107,6 +115,9 @@ namespace GarroTix.Tests
                 Combat.CombatType = CombatTypes.Multiplayer;
                 GameModel.LoadState(GameModel.FromByteArray(model.ToByteArray()));
                 GameModel synced = Combat.Model;
+                // A unit added to the received model leaves the others to be found by id.
+                Combat.ActionResolver.PerformAction(new CheatAction("spawn_Scout_20_1_Nina Novak"));
+                Assert.All(model.Units, u => Assert.Equal(u.Name, synced.GetUnit(u.Id).Name));
 
                 Assert.NotSame(model, synced);
                 Assert.Equal(64, synced.Grid.Tiles.Count);
@@ -194,6 +205,8 @@ namespace GarroTix.Tests
                     starter.NetworkIds = new[] { "client", "client" };
                     GameModel model = starter.Start(GameStarter.DefaultCampaign, GameStarter.DefaultLevel);
                     Player sender = Combat.TurnController.GetCurrentPlayer();
+                    // No unit is this node's own, nor a friend's.
+                    Assert.All(model.Units, u => Assert.Equal(PlayerRelation.Enemy, u.GetUnitRelation()));
                     Combat.ActionResolver.PerformAction(new CheatAction(cheat));
                     Assert.Equal(CombatState.Finished, model.State);
                     Assert.Same(cheat == "win" ? sender : model.GetOppositePlayer(sender), Combat.PlayerManager.GetWinner());

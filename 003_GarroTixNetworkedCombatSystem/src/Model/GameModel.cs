@@ -223,6 +223,7 @@ namespace GarroTix.NetworkedCombatSystem.Model
             set
             {
                 units = value;
+                unitsHash.Clear();
             }
         }
 
@@ -645,7 +646,7 @@ namespace GarroTix.NetworkedCombatSystem.Model
 
         public void AddUnit(GameUnit unit)
         {
-            if (unitsHash.ContainsKey(unit.Id))
+            if (GetUnit(unit.Id) != null)
             {
                 Logging.Log(LogLevel.ERROR, "Model already has unit with this id: " + unit.Id);
                 return;
@@ -1048,6 +1049,7 @@ namespace GarroTix.NetworkedCombatSystem.Model
             MemoryStream ms = new MemoryStream(data);
             ms.Position = 0;
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new NetworkTypesBinder();
             GameModel m = bf.Deserialize(ms) as GameModel;
             ms.Close();
             return m;
