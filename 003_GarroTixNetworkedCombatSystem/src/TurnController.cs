@@ -185,9 +185,9 @@ namespace GarroTix.NetworkedCombatSystem
 
         public GameUnit GetCurrentUnit(Player pl)
         {
-            if (unitTurn >= 0)
+            ArrayList units = GetUnitsByPlayer(pl);
+            if (unitTurn >= 0 && unitTurn < units.Count)
             {
-                ArrayList units = GetUnitsByPlayer(pl);
                 return (units[unitTurn] as GameUnit);
             }
 
@@ -216,8 +216,8 @@ namespace GarroTix.NetworkedCombatSystem
 
 		public void UnitGivesTurnQueued()
 		{
-			GameUnit unit = Combat.TurnController.GetCurrentUnit();
-			unit.AP = 0;
+			UnitGivesTurnData d = new UnitGivesTurnData();
+			tcActionsQueue.Enqueue(d);
 		}
 		
 		public bool HasNextTurnQueued()
@@ -227,11 +227,10 @@ namespace GarroTix.NetworkedCombatSystem
 		
 		public void ProcessQueues()
 		{
-			if (tcActionsQueue.Count > 0)
+			while (tcActionsQueue.Count > 0)
 			{
 				TCQueueData d = tcActionsQueue.Dequeue() as TCQueueData;
 				d.Execute();
-				tcActionsQueue.Clear();
 			}
 		}
 
@@ -342,8 +341,9 @@ namespace GarroTix.NetworkedCombatSystem
         protected virtual void FinishUnitTurn()
         {
             GameUnit unit = GetCurrentUnit();
+            int ap = unit.AP;
             unit.SetAP(0);
-            UnitRemoveAP(unit, unit.AP, false);
+            UnitRemoveAP(unit, ap, false);
         }
 
         protected void HandleFinishPlayerTurn(GameUnit oldUnit, Player oldPlayer, bool forced, bool resetUnitsAP)
@@ -404,7 +404,9 @@ namespace GarroTix.NetworkedCombatSystem
             else
                 turn = 0;
 
-            unitTurn = 0;
+            // The new player's first living unit goes.
+            unitTurn = -1;
+            SwitchToNextUnit();
         }
 
         // -per unit- mode
