@@ -32,12 +32,11 @@ namespace GarroTix.NetworkedCombatSystem
 		}
 
 		/// <summary>
-		/// An empty list leaves ids as "", and splitting that gives one empty item, which makes
-		/// Convert.ToInt32 throw.
+		/// An empty list leaves ids as "", which gives no units.
 		/// </summary>
 		public ArrayList GetUnits()
 		{
-			string[] idss = ids.Split('_');
+			string[] idss = ids.Split('_', StringSplitOptions.RemoveEmptyEntries);
 
 			GarroTix.NetworkedCombatSystem.Model.GameModel m = Combat.Model;
 

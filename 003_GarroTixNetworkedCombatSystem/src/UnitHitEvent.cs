@@ -101,7 +101,7 @@ namespace GarroTix.NetworkedCombatSystem
 			hps=new ArrayList();
 			criticalHits=new ArrayList();
 			currentLifes=new ArrayList();
-			string[] idsList=ids.Split(new char[1]{'_'});
+			string[] idsList=ids.Split(new char[1]{'_'}, StringSplitOptions.RemoveEmptyEntries);
 			string[] hitPointsList=hitPoints.Split(new char[1]{'_'});
 			string[] critList=crit.Split(new char[1]{'_'});
 			string[] lifesList=lifes.Split(new char[1]{'_'});

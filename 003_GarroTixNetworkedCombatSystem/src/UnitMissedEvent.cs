@@ -78,7 +78,7 @@ namespace GarroTix.NetworkedCombatSystem
         /// </summary>
         public ArrayList GetUnits()
         {
-            string[] idsList = ids.Split(new char[1] { '_' });
+            string[] idsList = ids.Split(new char[1] { '_' }, StringSplitOptions.RemoveEmptyEntries);
             GameModel model = Combat.Model;
             ArrayList units = new ArrayList();
             foreach (string idString in idsList)

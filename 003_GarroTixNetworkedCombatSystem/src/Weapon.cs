@@ -497,7 +497,9 @@ namespace GarroTix.NetworkedCombatSystem
                     if (allowedTileLabel != "" && cunit == unit)
                         continue;
 
-                    if (!model.AbsoluteAccuracy)
+                    // Each unit in the blast dodges when the roll misses its hit chance from the
+                    // thrower.
+                    if (!model.AbsoluteAccuracy && Combat.Random.NextDouble() >= GetHitChance(unit.SafeTile, ctile))
                     {
                         unitsDodged.Add(cunit);
                     }
@@ -547,6 +549,7 @@ namespace GarroTix.NetworkedCombatSystem
                 int selfDmg = Combat.Random.Next(5, 15 + 1);
                 unit.Life -= selfDmg;
                 dmgUnits.Add(unit);
+                dmgUnitsLife.Add(unit.Life);
                 overallDmg.Add(selfDmg);
                 overallDmgCritical.Add(false);
             }
@@ -618,10 +621,6 @@ namespace GarroTix.NetworkedCombatSystem
                     if (!alwaysHit && !model.AbsoluteAccuracy && d >= a)
                     {
                         unitsDodged.Add(cunit);
-                    }
-                    else if (!alwaysHit && !model.AbsoluteAccuracy)
-                    {
-                        hitchanceDodged.Add(cunit);
                     }
                     else
                     {

@@ -1,5 +1,7 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.GameActions;
 using GarroTix.NetworkedCombatSystem.Model;
@@ -75,10 +77,18 @@ namespace GarroTix.Tests
             Assert.Equal(33, unit.SafeTileId);  // one step of two
             Assert.Single(events.OfType<NextTurnEvent>());
             Assert.NotSame(unit, Combat.TurnController.GetCurrentUnit());
+
+            // A path cut at a tile taken by a unit costs what the tiles before it cost.
+            ArrayList path = new ArrayList();
+            foreach (int tileId in new[] { 1, 2, 3, 4 })
+                path.Add(new GamePathNode(model.GetTile(tileId), model.Grid, null, null, tileId - 1));
+            Cheat("move_Ivan Petrov_3_true");
+            Assert.Equal(1, MoveAction.GetNeededAPAndCutPath(path, 10));
+            Assert.Equal(2, path.Count);
         }
 
         [Fact]
-        public void ShotDamagesOnlyWhenSureKillsAndRunsOutOfAmmo()
+        public void ShotHitsWithinItsHitChanceKillsAndRunsOutOfAmmo()
         {
             GameModel model = TestGame.Start();
             GameUnit unit = TurnOf(model, 1);
@@ -96,15 +106,16 @@ namespace GarroTix.Tests
             Assert.Equal(6, unit.AP);
 
             int life = enemy.Life;
+            rifle.AccuracyReduce = 1; // no chance beyond the next tile
             events = Perform(new ShotAction(unit, model.GetTile(11), rifle));
-            Assert.Single(events, e => e is UnitMissedEvent || e is UnitDodgedEvent);
+            Assert.True(Assert.IsType<UnitMissedEvent>(Assert.Single(events, e => e is UnitMissedEvent || e is UnitDodgedEvent)).GetUnits().Contains(enemy));
             Assert.DoesNotContain(events, e => e is UnitHitEvent);
             Assert.Equal(life, enemy.Life);
             AssertIllegal(Perform(new ShotAction(unit, model.GetTile(11), rifle))); // 2 AP left
 
             Perform(new NextTurnAction(unit.OwnerPlayer));
             TurnOf(model, 1);
-            model.AbsoluteAccuracy = true;
+            rifle.AccuracyReduce = 0; // a sure roll, AbsoluteAccuracy off
             enemy.Life = 1;
             events = Perform(new ShotAction(unit, model.GetTile(11), rifle));
             Assert.Single(events.OfType<UnitKilledEvent>());
@@ -129,20 +140,40 @@ namespace GarroTix.Tests
             Weapon grenade = (Weapon)unit.Container.GetObject("Grenade");
             Assert.Contains(model.GetTile(26), grenade.GetAvailableTiles().Cast<GameTileModel>());
 
+            grenade.AccuracyReduce = 1; // no chance beyond the next tile
             List<IResultEvent> events = Perform(new ShotAction(unit, model.GetTile(26), grenade, true));
             Assert.Single(events.OfType<GrenadeEvent>());
             Assert.Single(events.OfType<ExplosionEvent>());
-            Assert.Single(events.OfType<UnitDodgedEvent>()); // only sure with AbsoluteAccuracy
+            Assert.Single(events.OfType<UnitDodgedEvent>());
             Assert.Equal(80, enemy.Life);
             Assert.Equal(5, unit.AP);
 
-            model.AbsoluteAccuracy = true;
-            events = Perform(new ShotAction(unit, model.GetTile(26), (Weapon)unit.Container.GetObject("Grenade"), true));
+            grenade = (Weapon)unit.Container.GetObject("Grenade");
+            grenade.AccuracyReduce = 0; // a sure roll, AbsoluteAccuracy off
+            events = Perform(new ShotAction(unit, model.GetTile(26), grenade, true));
             UnitHitEvent hit = Assert.Single(events.OfType<UnitHitEvent>());
             Assert.True(hit.ContainsUnitId(3));
             Assert.False(hit.ContainsUnitId(1)); // out of the blast
             Assert.True(enemy.Life < 80);
             Assert.Null(unit.Container.GetObject("Grenade"));
+
+            // A grenade thrown where a tile label allows it hurts its thrower too, with his life.
+            TurnOf(model, 1);
+            Cheat("addItem_Jack Miller_Grenade");
+            model.AbsoluteAccuracy = true;
+            Weapon.allowedTileLabel = "Mine";
+            try
+            {
+                events = Perform(new ShotAction(unit, model.GetTile(26), (Weapon)unit.Container.GetObject("Grenade"), true));
+            }
+            finally
+            {
+                Weapon.allowedTileLabel = "";
+            }
+            ArrayList units, hps, criticals, lifes, stuns;
+            Assert.Single(events.OfType<UnitHitEvent>()).GetUnits(out units, out hps, out criticals, out lifes, out stuns);
+            Assert.Same(unit, units.Cast<GameUnit>().Last());
+            Assert.Equal(unit.Life, lifes.Cast<int>().Last());
         }
 
         [Fact]
@@ -166,6 +197,10 @@ namespace GarroTix.Tests
             model.InfiniteAmmo = true;
             Perform(new ShotAction(unit, model.GetTile(10), rifle));
             Assert.Equal(10, rifle.LoadedAmmo);
+            Assert.Equal(1, unit.AP);
+
+            Cheat("removeItem_Jack Miller_Rifle");
+            AssertIllegal(Perform(new ReloadAction(unit))); // no weapon to reload
             Assert.Equal(1, unit.AP);
         }
 
@@ -231,6 +266,7 @@ namespace GarroTix.Tests
         {
             GameModel model = TestGame.Start();
             GameUnit unit = TurnOf(model, 1);
+            AssertIllegal(Perform(new UnitContainerAction(unit.CloneContainer(), new ObjectContainer(), 17))); // nothing to loot
             LevelObject mega = Assert.IsType<NewLevelObjectEvent>(Assert.Single(Cheat("megacont"))).NewObject;
             Assert.Equal(9, mega.TileId);
             Assert.Equal(new[] { "Rifle", "Grenade" }, mega.Container.Objects.Select(i => i.Id));
@@ -281,6 +317,33 @@ namespace GarroTix.Tests
             Assert.Equal(turns.GetUnitsInOrder(6), changed.NewOrderList);
             Assert.Same(changed.NewOrderList, model.StartOrderList);
             Assert.Null(turns.CheckInitiativeUpdates(6, order[1]));
+
+            // Two turns given up before the queue is processed both pass.
+            List<GameUnit> coming = turns.GetUnitsInOrder(3);
+            turns.PlayerGivesTurnQueued(true);
+            turns.PlayerGivesTurnQueued(true);
+            turns.ProcessQueues();
+            Assert.Same(coming[2], turns.GetCurrentUnit());
+        }
+
+        [Fact]
+        public void UnitByUnitTurnsPassOverDeadUnitsAndPlayersWithoutUnits()
+        {
+            GameModel model = TestGame.Start();
+            TurnController turns = new TurnController();
+            typeof(GameModel).GetField("turnController", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, turns);
+            model.GetUnit(3).Life = 0;
+            turns.Start(model.GetUnit(1).OwnerPlayer);
+            Perform(new NextTurnAction(turns.GetCurrentPlayer()));
+            Assert.Same(model.GetUnit(2), turns.GetCurrentUnit());
+            Perform(new NextTurnAction(turns.GetCurrentPlayer()));
+            Assert.Same(model.GetUnit(4), turns.GetCurrentUnit());
+
+            // A player who owns no unit has no current unit.
+            Player second = model.GetUnit(4).OwnerPlayer;
+            model.Units.RemoveAll(u => u.OwnerPlayer == second);
+            turns.Start(second);
+            Assert.Null(turns.GetCurrentUnit());
         }
 
         [Fact]

@@ -140,7 +140,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         /// <summary>
         /// Walks the path from index 1 and cuts it at the first node that costs more than maxAP or
         /// whose tile is not free. The path is cut in place. Returns the rounded cost of the last
-        /// node checked, capped at maxAP after a cut, or 0 when only the start node remains.
+        /// node checked, capped at maxAP after a cut past the AP, the cost of the last node kept
+        /// after a cut at a tile that is not free, or 0 when only the start node remains.
         /// </summary>
         public static int GetNeededAPAndCutPath(ArrayList apath, int maxAP)
         {
@@ -172,6 +173,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
                     return 0;
                 }
                 if (neededAP > maxAP) neededAP = maxAP;
+                else neededAP = Convert.ToInt32(Math.Round((apath[cutPos - 1] as GamePathNode).Cost));
             }
             return neededAP;
         }

@@ -65,9 +65,9 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 
             Weapon weapon = unit.GetCurrentWeapon();
 
-            // Weapons that need no ammo cannot be reloaded. The AP check above runs first, and no
-            // AP is taken on any failure.
-            if (!weapon.AmmoRequired)
+            // A unit with no weapon, or a weapon that needs no ammo, cannot reload. The AP check
+            // above runs first, and no AP is taken on any failure.
+            if (weapon == null || !weapon.AmmoRequired)
             {
                 results.Add(new ActionIllegalEvent());
                 return results;

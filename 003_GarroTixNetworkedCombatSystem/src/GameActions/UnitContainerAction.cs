@@ -64,15 +64,15 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
             GameUnit unit = Unit;
             List<IResultEvent> results = new List<IResultEvent>();
 
-            // The level object is looked up before CanGo is checked. Nothing here checks it for
-            // null.
+            // The level object is looked up before CanGo is checked; with none to use the action is
+            // illegal.
             LevelObject lo = model.GetUsableLevelObject(unit, unit.GetDirection(model.GetTile(tileId)), tileId);
 
             if (unit.CanGo())
             {
                 int neededAP = LevelObjectAction.GetCost(unit);
 
-                if (neededAP > unit.AP)
+                if (neededAP > unit.AP || lo == null)
                 {
                     results.Add(new ActionIllegalEvent());
                 }
