@@ -42,9 +42,8 @@ namespace GarroTix.Achievements
         }
 
         /// <summary>
-        /// Queues and the dictionary are created only on the first call, but every call builds a
-        /// new data source and reloads the XML, so a second call adds the same codes again and the
-        /// dictionary throws on the duplicate key.
+        /// Only the first call creates the queues and the dictionary and loads the achievements; a
+        /// later call (a restart) keeps them, each subscribed once.
         /// </summary>
         public void Init(Assembly callingAssembly)
         {
@@ -56,13 +55,13 @@ namespace GarroTix.Achievements
             	MessageBroker.Instance.CreateQueue(AchievementQueues.Results);
             
             	achievements = new Dictionary<string, Achievement>();
+			
+				// The data source loads saved progress in its constructor, so it must exist before
+				// any tracker is built below.
+				dataSrc = new AchievementsDataSource();
+			
+            	LoadAchievementsFromXML(callingAssembly);
 			}
-			
-			// The data source loads saved progress in its constructor, so it must exist before any
-			// tracker is built below.
-			dataSrc = new AchievementsDataSource();
-			
-            LoadAchievementsFromXML(callingAssembly);
         }
 
         private void LoadAchievementsFromXML(Assembly callingAssembly)

@@ -47,7 +47,7 @@ namespace GarroTix
                 }
             }
             StatsTracker.Instance.LoadData();
-            // The repository's Init loads its achievements again on every call, so it runs once.
+            // The level report is subscribed once, with the repository's first Init.
             if (AchievementRepository.Instance.Achievements == null)
             {
                 AchievementRepository.Instance.Init(typeof(GameStarter).Assembly);

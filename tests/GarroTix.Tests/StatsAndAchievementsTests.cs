@@ -114,6 +114,8 @@ namespace GarroTix.Tests
         public void TrackersReachTheirLevelsAtTheirThresholds()
         {
             TestGame.Start();
+            // Started again, as on a restart: the achievements stay as they are, each counted once.
+            AchievementRepository.Instance.Init(typeof(GameStarter).Assembly);
             AchievementRepository.Instance.Reset();
             Achievement kills = AchievementRepository.Instance.GetAchievement("ENEMY_KILLS");
             Achievement rifle = AchievementRepository.Instance.GetAchievement("RIFLE_KILL");
