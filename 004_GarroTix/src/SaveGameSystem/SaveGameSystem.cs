@@ -213,7 +213,7 @@ namespace GarroTix.SaveGameSystem {
         /// <summary>
         /// Reloads the file from disk and rebuilds only the changed slot; other slots are written
         /// back as stored. With onlyUpdateMetaData the stored GameData node is kept and the
-        /// controller is not asked.
+        /// controller is not asked; an emptied slot gets empty game data.
         /// </summary>
         private void Save(int changedSlotNum, bool onlyUpdateMetaData, bool isCreate) {
             var xmlDoc = CryptoHelper.Instance.Load(GetSaveFilePath());
@@ -229,6 +229,8 @@ namespace GarroTix.SaveGameSystem {
                         // AppendChild moves the node out of the old slot, which does no harm
                         // because that slot is replaced just below.
                         saveSlot.AppendChild(node["GameData"]);
+                    } else if (saveSlots[changedSlotNum].IsEmpty) {
+                        saveSlot.AppendChild(new GameDataWrapper().ToXml(xmlDoc));
                     } else {
                         saveSlot.AppendChild(saveSlots[changedSlotNum].GameData.ToXml(xmlDoc, saveGameController, isCreate));
 
