@@ -108,8 +108,8 @@ namespace GarroTix.Tests
             int life = enemy.Life;
             rifle.AccuracyReduce = 1; // no chance beyond the next tile
             events = Perform(new ShotAction(unit, model.GetTile(11), rifle));
-            Assert.True(Assert.IsType<UnitMissedEvent>(Assert.Single(events, e => e is UnitMissedEvent || e is UnitDodgedEvent)).GetUnits().Contains(enemy));
-            Assert.DoesNotContain(events, e => e is UnitHitEvent);
+            Assert.Contains(enemy, Assert.Single(events.OfType<UnitMissedEvent>()).GetUnits().Cast<GameUnit>());
+            Assert.DoesNotContain(events, e => e is UnitHitEvent || e is UnitDodgedEvent);
             Assert.Equal(life, enemy.Life);
             AssertIllegal(Perform(new ShotAction(unit, model.GetTile(11), rifle))); // 2 AP left
 

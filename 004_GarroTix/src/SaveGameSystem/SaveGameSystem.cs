@@ -321,7 +321,8 @@ namespace GarroTix.SaveGameSystem {
 
         public void Delete(int slotNum) {
             var dataWrapper = saveSlots[slotNum];
-            // Only the empty flag changes; the created and last-accessed dates stay.
+            // Only the empty flag changes; the created and last-accessed dates stay. The slot is
+            // written back with empty game data.
             dataWrapper.Reset();
 
             Save(slotNum, false, false);
