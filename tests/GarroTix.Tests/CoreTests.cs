@@ -128,9 +128,9 @@ namespace GarroTix.Tests
                 for (int k = 0; k < size; k++)
                     Marshal.WriteByte(buffer, k, 0);
                 Marshal.WriteByte(buffer, (int)Marshal.OffsetOf<P2PSessionState>("connecting"), 1);
-                Marshal.WriteInt32(buffer, (int)Marshal.OffsetOf<P2PSessionState>("m_nPacketsQueuedForSend"), 5);
-                Marshal.WriteInt32(buffer, (int)Marshal.OffsetOf<P2PSessionState>("m_nRemoteIP"), 0x7F000001);
-                Marshal.WriteInt16(buffer, (int)Marshal.OffsetOf<P2PSessionState>("m_nRemotePort"), 27015);
+                Marshal.WriteInt32(buffer, (int)Marshal.OffsetOf<P2PSessionState>("packetsQueuedForSend"), 5);
+                Marshal.WriteInt32(buffer, (int)Marshal.OffsetOf<P2PSessionState>("remoteIP"), 0x7F000001);
+                Marshal.WriteInt16(buffer, (int)Marshal.OffsetOf<P2PSessionState>("remotePort"), 27015);
 
                 P2PSessionState state = P2PSessionState.Create(buffer, size);
                 Assert.Equal(0, state.ConnectionActive);

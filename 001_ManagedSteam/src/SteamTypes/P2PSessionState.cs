@@ -16,11 +16,11 @@ namespace ManagedSteam.SteamTypes {
 		private byte connectionActive;
 		private byte connecting;
 		private byte p2pSessionError;
-		private byte m_bUsingRelay;
-		private int m_nBytesQueuedForSend;
-		private int m_nPacketsQueuedForSend;
-		private uint m_nRemoteIP;
-		private ushort m_nRemotePort;
+		private byte usingRelay;
+		private int bytesQueuedForSend;
+		private int packetsQueuedForSend;
+		private uint remoteIP;
+		private ushort remotePort;
 
 		/// <summary>
 		/// dataSize is the byte count of the native buffer at data, passed through to the
@@ -43,23 +43,23 @@ namespace ManagedSteam.SteamTypes {
 		}
 
 		public byte UsingRelay {
-			get { return this.m_bUsingRelay; }
+			get { return this.usingRelay; }
 		}
 
 		public int BytesQueuedForSend {
-			get { return this.m_nBytesQueuedForSend; }
+			get { return this.bytesQueuedForSend; }
 		}
 
 		public int PacketsQueuedForSend {
-			get { return this.m_nPacketsQueuedForSend; }
+			get { return this.packetsQueuedForSend; }
 		}
 
 		public uint RemoteIP {
-			get { return this.m_nRemoteIP; }
+			get { return this.remoteIP; }
 		}
 
 		public ushort RemotePort {
-			get { return this.m_nRemotePort; }
+			get { return this.remotePort; }
 		}
 	}
 }
