@@ -194,22 +194,22 @@ namespace GarroTix.Achievements
         #region IMessageSubscriber Members
 
         // We respond to achievement event messages
-        public void OnMessage(string queueNam, Core.Message msg)
+        public void OnMessage(string queueName, Core.Message msg)
         {
-            if (queueNam != AchievementQueues.Events) return;
+            if (queueName != AchievementQueues.Events) return;
 
-            AchievementLevel newlvl = tracker.ProcessMessage(msg);
+            AchievementLevel newLevel = tracker.ProcessMessage(msg);
 
             // Any change counts, including a drop to a lower level after a reset of the tracker's
             // value.
-            if (newlvl != currentLevel)
+            if (newLevel != currentLevel)
             {
 				
 				// Listeners run before currentLevel is updated, so LevelReached still shows the
 				// old level during the call.
-				AchievementRepository.Instance.CallAchievementLevelReached(this, currentLevel, newlvl);
+				AchievementRepository.Instance.CallAchievementLevelReached(this, currentLevel, newLevel);
 							
-                currentLevel = newlvl;
+                currentLevel = newLevel;
 
                 GarroTix.Core.Logging.Log("Achievement reached: " + tracker + " " + currentLevel);
 

@@ -74,7 +74,7 @@ namespace GarroTix.Achievements
 				return;
 			}
 
-            XmlNodeList nodes = (XmlNodeList) doc.DocumentElement.SelectNodes("//Achievement");
+            XmlNodeList nodes = doc.DocumentElement.SelectNodes("//Achievement");
             Logging.Log(LogLevel.Info,"Achievement Repository: Loading achievements count:" + nodes.Count);
 
             foreach (XmlNode node in nodes)
@@ -123,7 +123,7 @@ namespace GarroTix.Achievements
                 // The tracker type is looked up by full name in the calling assembly and must have
                 // a constructor taking the requirements and the data source; an unknown name makes
                 // GetType return null and CreateInstance throw.
-                IAchievementTracker tracker = Activator.CreateInstance(callingAssembly.GetType(trackerClass), new object[] { requirements, (ITrackerData) dataSrc }) as IAchievementTracker;
+                IAchievementTracker tracker = Activator.CreateInstance(callingAssembly.GetType(trackerClass), new object[] { requirements, dataSrc }) as IAchievementTracker;
                 // Setting the tracker also subscribes the achievement to the events queue, so it
                 // must come after the queues are created in Init.
                 ach.Tracker = tracker;

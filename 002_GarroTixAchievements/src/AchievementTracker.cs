@@ -35,13 +35,13 @@ namespace GarroTix.Achievements
             // must be present.
             if (requirements.ContainsKey(AchievementLevel.Reached))
             {
-                this.reachedRequirement = Convert.ToInt32(requirements[AchievementLevel.Reached]);
+                this.reachedRequirement = requirements[AchievementLevel.Reached];
             }
             else
             {
-                this.bronzeRequirement = Convert.ToInt32(requirements[AchievementLevel.Bronze]);
-                this.silverRequirement = Convert.ToInt32(requirements[AchievementLevel.Silver]);
-                this.goldRequirement = Convert.ToInt32(requirements[AchievementLevel.Gold]);
+                this.bronzeRequirement = requirements[AchievementLevel.Bronze];
+                this.silverRequirement = requirements[AchievementLevel.Silver];
+                this.goldRequirement = requirements[AchievementLevel.Gold];
             }
             // A missing value defaults to -1, which triggers Reset and writes 0 to storage.
             CreateOrLoadTrackerData();
