@@ -76,21 +76,17 @@ namespace GarroTix.SaveGameSystem {
                 Directory.CreateDirectory(destinationFolder);
             }
 
-            DirectoryInfo destinationDir = new DirectoryInfo(destinationFolder);
-
-            return destinationDir;
+            return new DirectoryInfo(destinationFolder);
         }
 
         private string GetSaveFilePath() {
             var directory = GetSaveDirectory();
-            var filePath = directory.FullName + "/Slots";
-            return filePath;
+            return directory.FullName + "/Slots";
         }
 
         private string GetBackupFilePath() {
             var directory = GetSaveDirectory();
-            var filePath = directory.FullName + "/Slots.bk";
-            return filePath;
+            return directory.FullName + "/Slots.bk";
         }
 
         /// <summary>
@@ -389,9 +385,9 @@ namespace GarroTix.SaveGameSystem {
             numNode.InnerText = slotNumber.ToString();
             xml.AppendChild(numNode);
 
-            var IsEmptyNode = doc.CreateElement("IsEmpty");
-            IsEmptyNode.InnerText = isEmpty.ToString();
-            xml.AppendChild(IsEmptyNode);
+            var isEmptyNode = doc.CreateElement("IsEmpty");
+            isEmptyNode.InnerText = isEmpty.ToString();
+            xml.AppendChild(isEmptyNode);
 
             var createdDateNode = doc.CreateElement("CreatedDate");
             createdDateNode.InnerText = createdDate.ToString();

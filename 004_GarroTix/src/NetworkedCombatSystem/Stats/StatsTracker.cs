@@ -16,8 +16,8 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
         static StatsTracker instance = null;
 
         List<StatsMessage> messageHistory = new List<StatsMessage>();
-        List<StatsMessage> agregatedData = new List<StatsMessage>();
-        List<StatsMessage> missionAgregatedData = new List<StatsMessage>();
+        List<StatsMessage> aggregatedData = new List<StatsMessage>();
+        List<StatsMessage> missionAggregatedData = new List<StatsMessage>();
 
 
         StatsTracker() {
@@ -43,11 +43,11 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
         /// </summary>
         public void Clear() {
             messageHistory.Clear();
-            agregatedData.Clear();
+            aggregatedData.Clear();
             if (Configuration.SaveStatisticsMessages) {
                 SaveData(GetMessagesFilePath(), messageHistory);
             }
-            SaveData(GetDataFilePath(), agregatedData);
+            SaveData(GetDataFilePath(), aggregatedData);
         }
 
 
@@ -60,12 +60,12 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
 
 
         public int GetStatValue(string messageName, params string[] keys) {
-            return GetStatValue(messageName, agregatedData, keys);
+            return GetStatValue(messageName, aggregatedData, keys);
         }
 
 
         public int GetMissionStatValue(string messageName, params string[] keys) {
-            return GetStatValue(messageName, missionAgregatedData, keys);
+            return GetStatValue(messageName, missionAggregatedData, keys);
         }
 
         /// <summary>
@@ -87,12 +87,12 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
         /// This uses the in-memory aggregated data
         /// </summary>
         public List<StatsMessage> Select(string name, params string[] keys) {
-            return Select(name, agregatedData, keys);
+            return Select(name, aggregatedData, keys);
         }
 
 
         public List<StatsMessage> SelectMissionData(string name, params string[] keys) {
-            return Select(name, missionAgregatedData, keys);
+            return Select(name, missionAggregatedData, keys);
         }
 
         public List<StatsMessage> Select(string name, List<StatsMessage> aggregatedList, params string[] keys) {
@@ -116,13 +116,13 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
             CalculateData();
             CalculateMissionData();
             SaveHistory();
-            SaveAgregatedData();
+            SaveAggregatedData();
         }
 
         public void LoadData() {
             // Replaces the in-memory lists with file contents; history only when message saving is
             // on.
-            LoadAgregatedData();
+            LoadAggregatedData();
             LoadHistory();
         }
 
@@ -134,8 +134,8 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
 
         public void RecalculateData() {
             // The totals are rebuilt from the whole history.
-            agregatedData.Clear();
-            CalculateData(messageHistory, agregatedData);
+            aggregatedData.Clear();
+            CalculateData(messageHistory, aggregatedData);
         }
 
         /// <summary>
@@ -156,14 +156,14 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
 
         }
 
-        private void SaveAgregatedData() {
+        private void SaveAggregatedData() {
 
-            SaveData(GetDataFilePath(), agregatedData);
+            SaveData(GetDataFilePath(), aggregatedData);
         }
 
-        private void LoadAgregatedData() {
+        private void LoadAggregatedData() {
 
-            LoadData(GetDataFilePath(), agregatedData);
+            LoadData(GetDataFilePath(), aggregatedData);
         }
 
         private void LoadHistory() {
@@ -215,21 +215,19 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
         }
         private string GetDataFilePath() {
             var directory = SaveGameSystem.SaveGameSystem.Instance.GetSaveDirectory();
-            var filePath = directory.FullName + "/StatsData.xml";
-            return filePath;
+            return directory.FullName + "/StatsData.xml";
         }
 
         private string GetMessagesFilePath() {
             var directory = SaveGameSystem.SaveGameSystem.Instance.GetSaveDirectory();
-            var filePath = directory.FullName + "/StatsMessages.xml";
-            return filePath;
+            return directory.FullName + "/StatsMessages.xml";
         }
 
 
 
         private void CalculateData() {
             var currentMessageList = GameModel.Instance.GetStatMessages(Combat.PlayerManager.GetMyPlayer());
-            CalculateData(currentMessageList, agregatedData);
+            CalculateData(currentMessageList, aggregatedData);
         }
 
         private void CalculateData(List<StatsMessage> dataList, List<StatsMessage> aggregatedList) {
@@ -241,10 +239,10 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
 
         private void CalculateMissionData() {
             // Rebuilt from scratch each time, so it covers only the current session's messages.
-            missionAgregatedData.Clear();
+            missionAggregatedData.Clear();
 
             var currentMessageList = GameModel.Instance.GetStatMessages(Combat.PlayerManager.GetMyPlayer());
-            CalculateData(currentMessageList, missionAgregatedData);
+            CalculateData(currentMessageList, missionAggregatedData);
 
         }
 
