@@ -280,8 +280,7 @@ namespace GarroTix.NetworkedCombatSystem
                 default: j--; break;
             }
             GameModel model = Combat.Model;
-            GameTileModel tile = model.GetTile(i, j);
-            return tile;
+            return model.GetTile(i, j);
         }
 
         public void ClearWalls()
@@ -294,8 +293,7 @@ namespace GarroTix.NetworkedCombatSystem
 
         public String Dump()
         {
-            string str = string.Format("[{0}; {1}] empty: {2}; id: {3}", new object[] { this.IPos, this.JPos, this.IsEmpty(), this.id });
-            return str;
+            return string.Format("[{0}; {1}] empty: {2}; id: {3}", new object[] { this.IPos, this.JPos, this.IsEmpty(), this.id });
         }
 
         /// <summary>
@@ -601,8 +599,7 @@ namespace GarroTix.NetworkedCombatSystem
         {
             int dx = Math.Abs(tile.IPos - IPos);
             int dy = Math.Abs(tile.JPos - JPos);
-            int diff = dx + dy;
-            return diff;
+            return dx + dy;
         }
 
         public static UnitDirections GetWallDirection(int wallNumber)

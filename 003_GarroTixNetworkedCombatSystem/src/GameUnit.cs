@@ -444,11 +444,11 @@ namespace GarroTix.NetworkedCombatSystem
 		public static UnitDirections Dir8ToDir(UnitDirections8 dir8)
 		{
 			int i = (int) dir8;
-			if(i < 5) return (UnitDirections)i;
-			if(i == 5) return UnitDirections.South;
-			if(i == 6) return UnitDirections.East;
-			if(i == 7) return UnitDirections.North;
-			if(i == 8) return UnitDirections.West;
+			if(i < (int)UnitDirections8.SW) return (UnitDirections)i;
+			if(i == (int)UnitDirections8.SW) return UnitDirections.South;
+			if(i == (int)UnitDirections8.SE) return UnitDirections.East;
+			if(i == (int)UnitDirections8.NE) return UnitDirections.North;
+			if(i == (int)UnitDirections8.NW) return UnitDirections.West;
 			return UnitDirections.None;
 		}
 		
@@ -471,13 +471,13 @@ namespace GarroTix.NetworkedCombatSystem
         
         public float GetLifeAmount(int customLife)
         {
-            return (float)customLife / Convert.ToSingle(this.MaxHealth);
+            return customLife / Convert.ToSingle(this.MaxHealth);
         }
 		#endregion		
         #region AP
         public float GetAPAmount()
         {
-            return (float)this.AP / Convert.ToSingle(this.MaxAP);
+            return this.AP / Convert.ToSingle(this.MaxAP);
         }
 		#endregion
 		 
@@ -568,7 +568,7 @@ namespace GarroTix.NetworkedCombatSystem
 		
 		public string Dump()
 		{
-			string str = String.Format("Id: {0}; Class: {1}; Name: {2}; Tile: {3}; IsDead: {4}; Life: {5}; SafeTileId: {6}", 
+			return String.Format("Id: {0}; Class: {1}; Name: {2}; Tile: {3}; IsDead: {4}; Life: {5}; SafeTileId: {6}", 
 				this.Id,
 				this.Class,
 				this.Name,
@@ -576,8 +576,6 @@ namespace GarroTix.NetworkedCombatSystem
 				IsDead(),
 				this.life,
                 this.SafeTileId);
-			
-			return str;
 		}
 		
 		public void RandomizePrefab()
@@ -704,7 +702,7 @@ namespace GarroTix.NetworkedCombatSystem
 			if(data["life"] != null) life = Convert.ToInt32((string)data["life"]);
 		}
 		
-		private void APSetter(int val, bool removePalyerAP)
+		private void APSetter(int val, bool removePlayerAP)
 		{
 			if(IsDead())
 				return;
@@ -715,7 +713,7 @@ namespace GarroTix.NetworkedCombatSystem
 			{
 				ap = val;
 				int delta = oldAP - val;
-				ProcessAPLoss(delta, removePalyerAP);
+				ProcessAPLoss(delta, removePlayerAP);
 			}
 			else
 			{

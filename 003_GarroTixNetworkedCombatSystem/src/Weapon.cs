@@ -119,10 +119,10 @@ namespace GarroTix.NetworkedCombatSystem
         /// </summary>
         public bool Reload()
         {
-            int new_slotSize = GetModifiedSlotSize();
-            if (loadedAmmo < new_slotSize)
+            int modifiedSlotSize = GetModifiedSlotSize();
+            if (loadedAmmo < modifiedSlotSize)
             {
-                int toMove = new_slotSize - loadedAmmo;
+                int toMove = modifiedSlotSize - loadedAmmo;
                 int transfer = Math.Min(toMove, ammoInReserve);
                 loadedAmmo += transfer;
                 ammoInReserve -= transfer;
@@ -272,16 +272,16 @@ namespace GarroTix.NetworkedCombatSystem
             return true;
         }
 
-        protected GameTileModel GetTargetTile(GameTileModel wantedTile, ArrayList avaliableTiles)
+        protected GameTileModel GetTargetTile(GameTileModel wantedTile, ArrayList availableTiles)
         {
             if (grenadeDamage)
             {
-                return GetTargetTileGrenade(wantedTile, avaliableTiles);
+                return GetTargetTileGrenade(wantedTile, availableTiles);
             }
             return wantedTile;
         }
 
-        protected GameTileModel GetTargetTileGrenade(GameTileModel wantedTile, ArrayList avaliableTiles)
+        protected GameTileModel GetTargetTileGrenade(GameTileModel wantedTile, ArrayList availableTiles)
         {
             GameUnit unit = GetUnit();
 
@@ -297,7 +297,7 @@ namespace GarroTix.NetworkedCombatSystem
             else
             {
                 // Unit 'unit' trowed a grenade, but it went too far/short.
-                return FindMissedTile(wantedTile, avaliableTiles);
+                return FindMissedTile(wantedTile, availableTiles);
             }
         }
 
@@ -310,13 +310,13 @@ namespace GarroTix.NetworkedCombatSystem
             GameModel model = Combat.Model;
 
             int range = GetModifiedRange();
-            bool isGranade = false;
+            bool adjacentOnly = false;
             // A weapon whose base range is exactly 1 searches radius 2 but keeps only tiles at
             // distance 1 or on a corner, so diagonal neighbours can be reached.
             if (this.range == 1)
             {
                 range = 2;
-                isGranade = true;
+                adjacentOnly = true;
             }
 
             ArrayList tiles = model.GetTilesInRealRange(unit.SafeTile, range);
@@ -324,7 +324,7 @@ namespace GarroTix.NetworkedCombatSystem
             foreach (GameTileModel tile in tiles)
             {
                 GameTileModel thisTile = unit.SafeTile;
-                bool filterTile = !isGranade || ((tile.Distance(thisTile) == 1) || (tile.IsCorner(thisTile)));
+                bool filterTile = !adjacentOnly || ((tile.Distance(thisTile) == 1) || (tile.IsCorner(thisTile)));
 
                 // Only active enemy units in line of fire are valid targets.
                 if (filterTile && !tile.IsEmpty() && tile.Unit.IsEnemy(unit)
@@ -358,7 +358,7 @@ namespace GarroTix.NetworkedCombatSystem
         /// A missed grenade lands on a random valid tile within 2 of the target. If no such tile is
         /// valid, it lands on the target itself.
         /// </summary>
-        protected GameTileModel FindMissedTile(GameTileModel targetTile, ArrayList avaliableTiles)
+        protected GameTileModel FindMissedTile(GameTileModel targetTile, ArrayList availableTiles)
         {
             // if networked weapon label exists and it is applicant for damage - no random miss of grande shot            
             if (allowedTileLabel != "")
@@ -370,18 +370,18 @@ namespace GarroTix.NetworkedCombatSystem
 
             GameModel model = Combat.Model;
             TileModel[] tiles = model.Grid.FindTilesInRange(targetTile, r);
-            ArrayList availableTiles = new ArrayList();
+            ArrayList nearbyTiles = new ArrayList();
 
             foreach (GameTileModel tile in tiles)
             {
-                if (avaliableTiles.Contains(tile))
-                    availableTiles.Add(tile);
+                if (availableTiles.Contains(tile))
+                    nearbyTiles.Add(tile);
             }
 
-            if (availableTiles.Count == 0)
+            if (nearbyTiles.Count == 0)
                 return targetTile;
 
-            return availableTiles[Combat.Random.Next(availableTiles.Count)] as GameTileModel;
+            return nearbyTiles[Combat.Random.Next(nearbyTiles.Count)] as GameTileModel;
         }
 
         /// <summary>
@@ -428,9 +428,7 @@ namespace GarroTix.NetworkedCombatSystem
 
             // Yep, ignore invisible units in sector damage.
             bool filterInactive = true;
-            ArrayList filtered = FilterTiles(tiles, filterInactive);
-
-            return filtered;
+            return FilterTiles(tiles, filterInactive);
         }
 
         public ArrayList FilterTiles(ArrayList tiles, bool filterInactive)
@@ -461,8 +459,7 @@ namespace GarroTix.NetworkedCombatSystem
         {
             // Random.Next has an exclusive upper bound, so MaxDamage itself is never rolled. When
             // MinDamage equals MaxDamage, the result is MinDamage.
-            int value = Combat.Random.Next(MinDamage, MaxDamage);
-            return value;
+            return Combat.Random.Next(MinDamage, MaxDamage);
         }
 
         protected virtual void DoDamageGrenade(GameTileModel tile, List<IResultEvent> resultEvents)
@@ -597,7 +594,7 @@ namespace GarroTix.NetworkedCombatSystem
             var unitsDodged = new ArrayList();
             var hitchanceDodged = new ArrayList();
             var unitsFail = new ArrayList();
-            var unitsEvaded = new ArrayList();
+            var criticalHits = new ArrayList();
             var unitHeals = new Dictionary<GameUnit, int>();
 
             foreach (GameTileModel ctile in tiles)
@@ -649,7 +646,7 @@ namespace GarroTix.NetworkedCombatSystem
                             dmgUnits.Add(cunit);
                             dmgUnitsLife.Add(cunit.Life);
                             overallDmg.Add(hit);
-                            unitsEvaded.Add(isCriticalDamage);
+                            criticalHits.Add(isCriticalDamage);
                             if (cunit.ProcessDeath(resultEvents))
                             {
                                 unitsKilled.Add(cunit);
@@ -666,7 +663,7 @@ namespace GarroTix.NetworkedCombatSystem
                 resultEvents.Add(new UnitDodgedEvent(hitchanceDodged));
 
             if (dmgUnits.Count > 0)
-                resultEvents.Add(new UnitHitEvent(dmgUnits, dmgUnitsLife, overallDmg, unitsEvaded, unitsFail, unit));
+                resultEvents.Add(new UnitHitEvent(dmgUnits, dmgUnitsLife, overallDmg, criticalHits, unitsFail, unit));
 
             if (unitsKilled.Count > 0)
                 resultEvents.Add(new UnitKilledEvent(unitsKilled, this, unit.Name, thisTile.Id));
