@@ -34,7 +34,7 @@ namespace GarroTix.NetworkedCombatSystem
             // against √3). Rows are 1.5 apart. Example: i=1, j=0, scale 1 gives (1.5, 0, 0.866)
             // before rotation.
             float off = (i % 2 != 0) ? 0.866f * scale : 0.0f;
-            Vector3 v = new Vector3((float)i * 1.5f * scale, 0, (float)j * 1.732f * scale + off);
+            Vector3 v = new Vector3(i * 1.5f * scale, 0, j * 1.732f * scale + off);
             return GridHelper.rotatePoint(v, angle);
         }
     }
@@ -49,7 +49,7 @@ namespace GarroTix.NetworkedCombatSystem
 
         public override Vector3 GetOffset(int i, int j, float angle, float scale)
         {
-            Vector3 v = new Vector3((float)i * scale, 0, (float)j * scale);
+            Vector3 v = new Vector3(i * scale, 0, j * scale);
             return GridHelper.rotatePoint(v, angle);
         }
     }

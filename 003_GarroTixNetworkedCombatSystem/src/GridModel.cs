@@ -183,7 +183,7 @@ namespace GarroTix.NetworkedCombatSystem {
         wj++;
 
       int di = Math.Abs(xi - wi);
-      int wstep = (int)(di / 2);
+      int wstep = di / 2;
       if(xi % 2 == 1 && wi % 2 == 0)
         wstep++;   // first = odd
       int minvj = yj - wstep;
@@ -195,8 +195,7 @@ namespace GarroTix.NetworkedCombatSystem {
       if(wj > maxvj)
         dj = wj - maxvj;
 
-      int dist_max = di + dj;
-      return dist_max;
+      return di + dj;
     }
 
     public static double HexPointDistance(TileModel t1, TileModel t2) {

@@ -112,7 +112,7 @@ namespace GarroTix.NetworkedCombatSystem
 			if(objs.Count > 0)
 				return objs[0];
 				
-			return (T) null;
+			return null;
         }
 		
 		public T FindMetaObject<T>(string layer) where T: BaseTileMetadata
@@ -122,7 +122,7 @@ namespace GarroTix.NetworkedCombatSystem
 			if(objs.Count > 0)
 				return objs[0];
 				
-			return (T) null;
+			return null;
         }
 		
 		////////////////////////Xml

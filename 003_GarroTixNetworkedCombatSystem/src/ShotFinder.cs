@@ -38,14 +38,14 @@ namespace GarroTix.NetworkedCombatSystem {
         j2 = temp;
       }
 
-      bool a;
+      bool intersectInPoint;
 
       //test vertical
       for(int j = j1; j < j2; j++) {
         // For each column boundary the line crosses, test the wall at that row; exact grid-corner
         // hits are left to TestIntersectionPoints.
-        int i = GetI(i1, j1, i2, j2, j, out a);
-        if(!a) {
+        int i = GetI(i1, j1, i2, j2, j, out intersectInPoint);
+        if(!intersectInPoint) {
           if(GetVerticalWall(i, j, 1, model)) {
             return false;
           }
@@ -58,8 +58,8 @@ namespace GarroTix.NetworkedCombatSystem {
         // Row boundaries are walked toward i2, and the direction decides which side of the tile is
         // checked.
         for(int i = i1; i < i2; i++) {
-          int j = GetJ(i1, j1, i2, j2, i, out a);
-          if(!a) {
+          int j = GetJ(i1, j1, i2, j2, i, out intersectInPoint);
+          if(!intersectInPoint) {
             if(GetHorizontalWall(i, j, 1, model)) {
               return false;
             }
@@ -68,8 +68,8 @@ namespace GarroTix.NetworkedCombatSystem {
       }
       else {
         for(int i = i1; i > i2; i--) {
-          int j = GetJ(i1, j1, i2, j2, i, out a);
-          if(!a) {
+          int j = GetJ(i1, j1, i2, j2, i, out intersectInPoint);
+          if(!intersectInPoint) {
             if(GetHorizontalWall(i, j, -1, model)) {
               return false;
             }
@@ -89,10 +89,10 @@ namespace GarroTix.NetworkedCombatSystem {
     }
 
     public bool TestIntersectionPoints(int i1, int j1, int i2, int j2, GameModel model) {
-      bool a;
+      bool intersectInPoint;
       for(int j=j1; j<j2; j++) {
-        int i = GetI(i1, j1, i2, j2, j, out a);
-        if(a && !TestIntersectionOnePoint(i1, j1, i2, j2, i, j+1, model)) {
+        int i = GetI(i1, j1, i2, j2, j, out intersectInPoint);
+        if(intersectInPoint && !TestIntersectionOnePoint(i1, j1, i2, j2, i, j+1, model)) {
           return false;
         }
       }
@@ -222,8 +222,8 @@ namespace GarroTix.NetworkedCombatSystem {
 
       double oj = oj1 + (oj2 - oj1)*(oi - oi1) / (oi2 - oi1);
 
-      double oi_test = Math.Floor(oj);
-      if(Math.Abs(oj - oi_test) < 0.00001) {
+      double oj_test = Math.Floor(oj);
+      if(Math.Abs(oj - oj_test) < 0.00001) {
         intersectInPoint = true;
       }
       else {
@@ -263,8 +263,7 @@ namespace GarroTix.NetworkedCombatSystem {
       if(tile == null) {
         return true;
       }
-      bool r = dj <= 0 ? tile.TestWall(3, false) : tile.TestWall(1, false);
-      return r;
+      return dj <= 0 ? tile.TestWall(3, false) : tile.TestWall(1, false);
     }
 
     private bool GetHorizontalWall(int i, int j, int di, GameModel model) {
@@ -273,8 +272,7 @@ namespace GarroTix.NetworkedCombatSystem {
       if(tile == null) {
         return true;
       }
-      bool r = di <= 0 ? tile.TestWall(0, false) : tile.TestWall(2, false);
-      return r;
+      return di <= 0 ? tile.TestWall(0, false) : tile.TestWall(2, false);
     }
   }
 }

@@ -96,9 +96,9 @@ namespace GarroTix.NetworkedCombatSystem
 
         public void FromSerializedString(string str)
         {
-            string[] actions = str.Split('_');
-            wallType = (TileWallType)Enum.Parse(typeof(TileWallType), actions[0]);
-            wallDirection = (UnitDirections)Enum.Parse(typeof(UnitDirections), actions[1]);
+            string[] parts = str.Split('_');
+            wallType = (TileWallType)Enum.Parse(typeof(TileWallType), parts[0]);
+            wallDirection = (UnitDirections)Enum.Parse(typeof(UnitDirections), parts[1]);
         }
 
 

@@ -10,17 +10,12 @@ namespace GarroTix.NetworkedCombatSystem
         /// </summary>
         public static bool IsShotPossible(GameUnit unit, GameTileModel tileModel)
         {
-            bool shotPossible = WeaponHelper.IsShotPossible(unit.SafeTile, tileModel);
-
-            return shotPossible;
+            return WeaponHelper.IsShotPossible(unit.SafeTile, tileModel);
         }
 
         public static bool IsBehindCover(GameUnit unit, GameTileModel tileModel)
         {
-            GameTileModel start = unit.SafeTile;
-            GameTileModel target = tileModel;
-            bool isBehindCover = WeaponHelper.IsBehindCover(start, target);
-            return isBehindCover;
+            return WeaponHelper.IsBehindCover(unit.SafeTile, tileModel);
         }
 
         /// <summary>
@@ -56,8 +51,8 @@ namespace GarroTix.NetworkedCombatSystem
             List<UnitDirections> dirs = tile1.GetTolerantDirections(tile2);
             foreach (UnitDirections dir in dirs)
             {
-                int Di = GameTileModel.GetWallNumber(dir);
-                if (tile1.TestWallCover(Di, out lowCover)) // <- here wall is tested if it even blocks the shot
+                int wallNum = GameTileModel.GetWallNumber(dir);
+                if (tile1.TestWallCover(wallNum, out lowCover)) // <- here wall is tested if it even blocks the shot
                     return true;
             }
             return false;
