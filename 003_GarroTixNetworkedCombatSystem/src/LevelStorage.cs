@@ -161,7 +161,7 @@ namespace GarroTix.NetworkedCombatSystem
                 this.levelName = levelName;
                 if (preserializeGrid)
                 {
-                    PreserealizeGrid();
+                    PreserializeGrid();
                 }
                 return true;
             }
@@ -177,7 +177,7 @@ namespace GarroTix.NetworkedCombatSystem
         /// Parses only the tiles into a throwaway model and keeps the binary image of its grid.
         /// GridModel and everything it references must be serializable by BinaryFormatter.
         /// </summary>
-        private void PreserealizeGrid()
+        private void PreserializeGrid()
         {
             GameModel model = new GameModel();
             UpdateGrid(model);
@@ -194,7 +194,7 @@ namespace GarroTix.NetworkedCombatSystem
         /// earlier LoadData with preserialization; otherwise the buffer is null and the
         /// MemoryStream constructor throws.
         /// </summary>
-        public void DeserealizeGrid(GameModel model)
+        public void DeserializeGrid(GameModel model)
         {
             MemoryStream ms = new MemoryStream(preserializedGrid);
             ms.Position = 0;
@@ -477,11 +477,11 @@ namespace GarroTix.NetworkedCombatSystem
             XmlNode levelObjectsNode = doc.CreateElement("objects");
             foreach (LevelObject levelObject in model.LevelObjects)
             {
-                XmlNode unitNode = doc.CreateElement("o");
-                unitNode.Attributes.Append(doc.CreateAttribute("id"));
-                unitNode.Attributes["id"].Value = levelObject.Id;
-                DataHelper.AddAttributesHash(unitNode, levelObject.GetAttributes());
-                levelObjectsNode.AppendChild(unitNode);
+                XmlNode objectNode = doc.CreateElement("o");
+                objectNode.Attributes.Append(doc.CreateAttribute("id"));
+                objectNode.Attributes["id"].Value = levelObject.Id;
+                DataHelper.AddAttributesHash(objectNode, levelObject.GetAttributes());
+                levelObjectsNode.AppendChild(objectNode);
             }
             if (model.Meta.FullMetaObjectsList.Count > 0)
             {

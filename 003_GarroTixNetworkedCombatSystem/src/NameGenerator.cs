@@ -31,13 +31,13 @@ namespace GarroTix.NetworkedCombatSystem
                 XmlNodeList lastNames = doc.DocumentElement.SelectNodes("//SurNames/N");
                 Logging.Log(LogLevel.DEBUG, "NameGenerator: Found surnames for " + c +" count:" + lastNames.Count);
 
-                List<string> surNamesl = new List<string>();
+                List<string> surNameList = new List<string>();
                 foreach (XmlNode n in lastNames)
                 {
                     string name = n.InnerText;
-                    surNamesl.Add(name);
+                    surNameList.Add(name);
                 }
-                surNames.Add(c, surNamesl);
+                surNames.Add(c, surNameList);
 
                 List<string> maleFirstNames = new List<string>();
                 List<string> femaleFirstNames = new List<string>();

@@ -107,7 +107,7 @@ namespace GarroTix.NetworkedCombatSystem {
       this.holder = holder;
     }
 
-    public void Unasign() {
+    public void Unassign() {
       this.holder = null;
     }
 

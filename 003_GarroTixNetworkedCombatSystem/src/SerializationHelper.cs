@@ -251,7 +251,7 @@ namespace GarroTix.NetworkedCombatSystem
 
             try
             {
-                val = (object)info.GetValue(name, type);
+                val = info.GetValue(name, type);
                 return true;
             }
             catch (SerializationException)

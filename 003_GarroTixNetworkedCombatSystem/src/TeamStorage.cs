@@ -103,8 +103,7 @@ namespace GarroTix.NetworkedCombatSystem
 		private int GenerateUnitId(Player owner)
 		{
 			int cnt = units.Count + 1;
-			int guid = cnt + (owner.Id + 1) * 100;
-			return guid;
+			return cnt + (owner.Id + 1) * 100;
 		}
 
 		/// <summary>

@@ -1087,7 +1087,7 @@ namespace GarroTix.NetworkedCombatSystem.Model
         /// </summary>
         protected virtual void AfterSynchronization()
         {
-            LevelStorage.Instance.DeserealizeGrid(this);
+            LevelStorage.Instance.DeserializeGrid(this);
             foreach (GameUnit unit in GetAliveUnits())
             {
                 GetTile(unit.SafeTileId).PoseUnit(unit);

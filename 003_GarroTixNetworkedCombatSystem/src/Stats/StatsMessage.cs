@@ -117,7 +117,7 @@ namespace GarroTix.NetworkedCombatSystem.Stats
         /// Only the value is added; keys and name stay as they are, so callers must check Matches
         /// first.
         /// </summary>
-        public void Agregate(StatsMessage mes)
+        public void Aggregate(StatsMessage mes)
         {
             this.statsValue += mes.statsValue;
         }

@@ -233,7 +233,7 @@ namespace GarroTix.NetworkedCombatSystem.Stats {
         private void CalculateData(List<StatsMessage> dataList, List<StatsMessage> aggregatedList) {
             foreach (var message in dataList) {
                 var aggregatedMessage = FindOrCreateMatchedMessage(message, aggregatedList);
-                aggregatedMessage.Agregate(message);
+                aggregatedMessage.Aggregate(message);
             }
         }
 
