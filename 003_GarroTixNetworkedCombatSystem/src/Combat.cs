@@ -138,8 +138,8 @@ namespace GarroTix.NetworkedCombatSystem
       networkSubscriber = new CombatNetworkSubscriber();
       List<int> filteredNetworkMessages = new List<int>();
       // The subscriber receives only these two network message types.
-      filteredNetworkMessages.Add(2);
-      filteredNetworkMessages.Add(3);
+      filteredNetworkMessages.Add((int)NetworkMessages.ReceivePerformAction);
+      filteredNetworkMessages.Add((int)NetworkMessages.ReceiveSyncModel);
 
       MessageBroker.Instance.AddSubscriber(SystemQueues.NetworkMessages, networkSubscriber, filteredNetworkMessages);
               

@@ -138,7 +138,7 @@ namespace GarroTix.NetworkedCombatSystem
 		public Player GetCurrentPlayer()
 		{
 			if (turn >= 0)
-				return Players[turn] as Player;
+				return Players[turn];
 
 			return null;
 		}
@@ -169,7 +169,7 @@ namespace GarroTix.NetworkedCombatSystem
             return res;
         }
 
-        public int GetAlifeUnitsCount(Player pl)
+        public int GetAliveUnitsCount(Player pl)
         {
             int c = 0;
             

@@ -36,12 +36,12 @@ namespace GarroTix.NetworkedCombatSystem
 		/// </summary>
 		public ArrayList GetUnits()
 		{
-			string[] idss = ids.Split('_', StringSplitOptions.RemoveEmptyEntries);
+			string[] idsList = ids.Split('_', StringSplitOptions.RemoveEmptyEntries);
 
 			GarroTix.NetworkedCombatSystem.Model.GameModel m = Combat.Model;
 
 			ArrayList result = new ArrayList();
-			foreach(string s in idss)
+			foreach(string s in idsList)
 			{
 				result.Add(m.GetUnit(Convert.ToInt32(s)));
 			}

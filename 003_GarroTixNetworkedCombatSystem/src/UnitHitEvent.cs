@@ -74,8 +74,8 @@ namespace GarroTix.NetworkedCombatSystem
 				}
 			}
 			for(int i=0;i<stunUnits.Count;i++){
-				GameUnit stununit=(GameUnit)stunUnits[i];
-				stunIds+=stununit.Id.ToString();
+				GameUnit stunUnit=(GameUnit)stunUnits[i];
+				stunIds+=stunUnit.Id.ToString();
 				if(i!=stunUnits.Count-1)
 				{
 					stunIds+="_";

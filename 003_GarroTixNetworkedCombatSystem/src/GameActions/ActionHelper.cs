@@ -14,7 +14,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         /// Marks, by tile id, which tiles the current search may step onto. It is rebuilt on each
         /// search.
         /// </summary>
-        private bool[] avaliableCandidates;
+        private bool[] availableCandidates;
 
         private static ActionHelper instance = null;
         /// <summary>
@@ -135,15 +135,15 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         private List<GameTileModel> GetPathCandidates(GameModel model, GameTileModel startTile, int ap)
         {
             // Indexed by tile Id, so ids must lie in 0..M*N-1.
-            avaliableCandidates = new bool[model.Grid.M * model.Grid.N];
+            availableCandidates = new bool[model.Grid.M * model.Grid.N];
             int i;
-            for (i = 0; i < avaliableCandidates.Length; ++i)
-                avaliableCandidates[i] = false;
+            for (i = 0; i < availableCandidates.Length; ++i)
+                availableCandidates[i] = false;
             List<GameTileModel> candidates = new List<GameTileModel>();
             startTile.Cost = 0;
             // The start tile is seeded at cost 0 and is never passed to the availability check.
             candidates.Add(startTile);
-            avaliableCandidates[startTile.Id] = true;
+            availableCandidates[startTile.Id] = true;
             foreach (GameTileModel tile in model.Grid.Tiles)
             {
                 // Tiles whose Distance from the start exceeds ap are never candidates, which
@@ -154,7 +154,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
                 {
                     // Reset so that costs left from an earlier search cannot block relaxation.
                     tile.Cost = int.MaxValue;
-                    avaliableCandidates[tile.Id] = true;
+                    availableCandidates[tile.Id] = true;
                     candidates.Add(tile);
                 }
             }
@@ -181,9 +181,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
         {
             // Each step cost is rounded with Math.Round's default to-even rule. From cost 3, a
             // step of 1.5 gives 5, and a step of 2.5 also gives 5.
-            int cost = startCandidate.Cost +
+            return startCandidate.Cost +
                 Convert.ToInt32(Math.Round(GamePathNode.GetCost(startCandidate, candidate)));
-            return cost;
         }
 
         private List<GameTileModel> GetNextCandidates(GameModel model, GameTileModel candidate, TileAvailabilityDelegate checkAvailable)
@@ -198,7 +197,7 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
                     if (i == 0 && j == 0) continue;
                     GameTileModel nextTile = model.GetTile(gameTile.IPos + i, gameTile.JPos + j);
                     if (nextTile == null) continue;
-                    if (!avaliableCandidates[nextTile.Id]) continue;
+                    if (!availableCandidates[nextTile.Id]) continue;
                     // A supplied callback replaces the IsFree test entirely rather than adding to
                     // it.
                     if (checkAvailable == null)

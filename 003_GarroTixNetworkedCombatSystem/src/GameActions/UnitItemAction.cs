@@ -72,8 +72,8 @@ namespace GarroTix.NetworkedCombatSystem.GameActions
 
                     // The item is activated with no target and adds its own events to results. AP
                     // is taken only if it succeeds.
-                    bool actionult = item.Activate(null, results, new object[] { });
-                    if (!actionult)
+                    bool actionResult = item.Activate(null, results, new object[] { });
+                    if (!actionResult)
                     {
                         results.Add(new ActionIllegalEvent());
                         return results;

@@ -6,8 +6,8 @@ namespace GarroTix.NetworkedCombatSystem.Networking
 {
     public class CombatNetworkSubscriber: IMessageSubscriber
     {
-        private const int ReceiveSyncModelMessage = 3;
-        private const int ReceivePerformActionMessage = 2;
+        private const int ReceiveSyncModelMessage = (int)NetworkMessages.ReceiveSyncModel;
+        private const int ReceivePerformActionMessage = (int)NetworkMessages.ReceivePerformAction;
 
         #region IMessageSubscriber implementation
 
