@@ -8,7 +8,7 @@ using Xunit;
 namespace GarroTix.Tests
 {
     /// <summary>
-    /// Runs the game in a temporary copy of 004_GarroTix/Assets (the working directory, as the
+    /// Runs the game in a temporary copy of GarroTix/Assets (the working directory, as the
     /// editor's project folder is) with the save folder under it, never in the shipped data or
     /// the user's folder.
     /// </summary>
@@ -33,16 +33,16 @@ namespace GarroTix.Tests
         }
 
         /// <summary>
-        /// 004_GarroTix of this checkout.
+        /// The GarroTix folder of this checkout.
         /// </summary>
         public static string ProjectFolder
         {
             get
             {
                 DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-                while (!Directory.Exists(Path.Combine(dir.FullName, "004_GarroTix", "Assets")))
+                while (!Directory.Exists(Path.Combine(dir.FullName, "GarroTix", "Assets")))
                     dir = dir.Parent;
-                return Path.Combine(dir.FullName, "004_GarroTix");
+                return Path.Combine(dir.FullName, "GarroTix");
             }
         }
 
